@@ -799,7 +799,7 @@ namespace BelreRex
             switch (sysset)
             {
                 case 0: sysset2 = SysSettings.None; break;
-                case 1: sysset2 = SysSettings.UnRepeatable; break;
+                case 1: sysset2 = SysSettings.Unique; break;
             }
             switch (corner)
             {

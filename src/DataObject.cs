@@ -111,5 +111,45 @@ namespace BelreRex
 			// Add throws if the format is already stored, so each format can be set only once.
 			m_data.Add(format,data);
 		}
+		// The other members keep their data in the same table: a type stands for its full name,
+		// and autoConvert is not used.
+		public object GetData(string format, bool autoConvert)
+		{
+			return GetData(format);
+		}
+		public object GetData(Type format)
+		{
+			return GetData(format.FullName);
+		}
+		public bool GetDataPresent(string format, bool autoConvert)
+		{
+			return GetDataPresent(format);
+		}
+		public bool GetDataPresent(Type format)
+		{
+			return GetDataPresent(format.FullName);
+		}
+		public string[] GetFormats()
+		{
+			string[] formats = new string[m_data.Count];
+			m_data.Keys.CopyTo(formats, 0);
+			return formats;
+		}
+		public string[] GetFormats(bool autoConvert)
+		{
+			return GetFormats();
+		}
+		public void SetData(object data)
+		{
+			SetData(data.GetType(), data);
+		}
+		public void SetData(Type format, object data)
+		{
+			SetData(format.FullName, data);
+		}
+		public void SetData(string format, bool autoConvert, object data)
+		{
+			SetData(format, data);
+		}
 	}
 }

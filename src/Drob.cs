@@ -101,6 +101,13 @@ namespace BelreRex
             return new Drob(value, 1);
         }
         /// <summary>
+        /// Десятичное в дробь
+        /// </summary>
+        public static implicit operator Drob(double value)
+        {
+            return new Drob(value, 1);
+        }
+        /// <summary>
         /// Сложение
         /// </summary>
         public static Drob operator +(Drob c1, Drob c2)

@@ -28,11 +28,11 @@ namespace BelreRex
     	}
         public EndVision Init(string value)
         {
-            if (et == ElType.Eq)
+            if (et == ElType.Equ)
                 return vis.Init(value);
             else if (et == ElType.Txt)
                 return txt.Init(value);
-            // Element types other than Eq and Txt render nothing.
+            // Element types other than Equ and Txt render nothing.
             return new EndVision(null, string.Empty);
         }
 	}

@@ -214,6 +214,28 @@ namespace BelreRex
             }
         }
         /// <summary>
+        /// Part i1 of fin1 only; fin2 is left alone.
+        /// </summary>
+        public void Remove(int i1)
+        {
+            Remove(i1, -1);
+        }
+        public void Replace(int i1, EquArr[] c1)
+        {
+            Replace(i1, c1, -1, null);
+        }
+        public void Replace(int i1, EquArr[] c1, int i2)
+        {
+            Replace(i1, c1, i2, null);
+        }
+        /// <summary>
+        /// Both sides of a product c1 take the place of part i1 of fin1.
+        /// </summary>
+        public void Replace(int i1, EquFinImage c1)
+        {
+            Replace(i1, c1, -1, null);
+        }
+        /// <summary>
         /// Appends c1[0] to fin1 and c2[0] to fin2. The target side must already be non-null.
         /// </summary>
         public void Add(EquArr[] c1, EquArr[] c2)
@@ -236,6 +258,13 @@ namespace BelreRex
                 tmp[j++] = c2[0];
                 this.fin2 = tmp;
             }
+        }
+        /// <summary>
+        /// Both sides of a product c1 join fin1.
+        /// </summary>
+        public void Add(EquFinImage c1)
+        {
+            Add(c1, null);
         }
         /// <summary>
         /// Appends c1's fin1 and fin2 parts, in that order, to fin1, and likewise c2's to fin2.
