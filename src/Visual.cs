@@ -410,13 +410,13 @@ namespace BelreRex
 				stackNum--;
 				NewVis(new EquImage(stack[stackNum].equ, stack[stackNum].type, stack[stackNum].rev), stack[stackNum].num);
 				// курсоровый режим и число аргументов
-				if(stackNum>0 && stack[stackNum-1].type==EquType.Operand)
+				if(stackNum>0 && stack[stackNum-1].type==EquType.Function)
 					if(stack[stackNum].equ=="{" || stack[stackNum].equ=="(")
 						stack[stackNum-1].rev= (int)(this.stk.Pop());
 				// -----------------
 				// картинка
 				if(imageNeed > stack[stackNum].num)
-					if(stack[stackNum].type==EquType.Operand)
+					if(stack[stackNum].type==EquType.Function)
 						image[imageNum++]= new EquImage(stack[stackNum].equ,
 							stack[stackNum].type, stack[stackNum].rev);
 					else if(stack[stackNum].type==EquType.Operator)
