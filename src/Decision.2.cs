@@ -296,8 +296,8 @@ namespace BelreRex
                     image1[image1.Length - 1] = new EquImage("xy2pol", EquType.Function, 1);
                     // The answer is expected as Type[41]{r;phi} and is rewritten as
                     // r*(cos{phi}+i*sin{phi}). For example {2;0.5} gives 2*(cos{0.5}+i*sin{0.5}).
-                    string str = equ.EquDecision(image1).Replace(CanvasControl.Type[41] + "{", "").Replace("}", "");
-                    string[] ans = str.Split(';');
+                    string str = equ.EquDecision(image1).Replace(CanvasControl.Type[41] + "{", "");
+                    string[] ans = str.Remove(str.Length - 1).Split(';');
                     return ans[0] + "*(cos{" + ans[1] + "}+i*sin{" + ans[1] + "})";
                 }
                 else

@@ -627,6 +627,9 @@ namespace BelreRex
                                 {
                                     ComplexDec dec = new ComplexDec();
                                     EquImage[] temp = dec.EquDecision(new EquImage[3] { loc.fin1[i].ea[0], loc.fin1[j].ea[0], new EquImage("*", EquType.Operator, 2) });
+                                    // A product that stays as it is, such as 4*i or i*4, is not folded again.
+                                    string a = loc.fin1[i].ea[0].equ, b = loc.fin1[j].ea[0].equ;
+                                    if (temp.Length == 3 && (temp[0].equ == a && temp[1].equ == b || temp[0].equ == b && temp[1].equ == a)) continue;
                                     loc.Replace(i, new EquArr[1] { new EquArr(temp) });
                                     loc.Remove(j);
                                     // After each fold both indices start again from zero, because
