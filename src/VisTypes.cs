@@ -49,24 +49,23 @@ namespace BelreRex
 
     /// <summary>
     /// Where token num is drawn in the final bitmap (absX, absY, width, height), for clicks and
-    /// selection. top is the token's own number and els the numbers inside it, each followed by
-    /// "_"; open and close are the tokens of the bracket pair around it (-1 when none); a mono
-    /// token is hit as a whole, and sin shifts where its characters are hit.
+    /// selection. top lists the token numbers under this token, each followed by "_"; open and
+    /// close are the tokens of the bracket pair around it (-1 when none); a mono token is hit as a
+    /// whole, and sin shifts where its characters are hit.
     /// </summary>
     public class MemEqu
     {
         public string equ;
         public int absX, absY, height, width, num;
-        public string top;
         public EquType type;
-        public string els;
+        public string top;
         public bool visible;
         public int open, close, layer;
         public bool mono;
         public int sin;
 
-        public MemEqu(string equ, int absX, int absY, int height, int width, int num, string top, EquType type,
-            string els, bool visible, object reserved1, object reserved2, int open, int close, int layer, bool mono, int sin)
+        public MemEqu(string equ, int absX, int absY, int height, int width, int num, string self, EquType type,
+            string top, bool visible, object reserved1, object reserved2, int open, int close, int layer, bool mono, int sin)
         {
             this.equ = equ;
             this.absX = absX;
@@ -74,9 +73,8 @@ namespace BelreRex
             this.height = height;
             this.width = width;
             this.num = num;
-            this.top = top;
             this.type = type;
-            this.els = els;
+            this.top = top;
             this.visible = visible;
             this.open = open;
             this.close = close;
