@@ -268,8 +268,5 @@ namespace BelreRex
 			for(int k= 0; k < split.Length- 1; k++)
 				equ[Convert.ToInt16(split[k])].visible= false;
 		}
-		private void InsertManager(string insert)
-		{
-		}
 	}
 }
