@@ -316,6 +316,42 @@ namespace BelreRex
         private Brush brsh;
         
         /// <summary>
+        /// canvas is the viewport and panel1 the sheet inside it that the scroll bars move. The
+        /// host sets the public options, then ScrollLength and the size.
+        /// </summary>
+        public CanvasControl()
+        {
+            canvas = new System.Windows.Forms.Panel();
+            panel1 = new System.Windows.Forms.Panel();
+            hScrollBar1 = new System.Windows.Forms.HScrollBar();
+            vScrollBar1 = new System.Windows.Forms.VScrollBar();
+            tpb = new System.Windows.Forms.PictureBox();
+            pbGrid = new PictureBox[4];
+            for (int i = 0; i < pbGrid.Length; i++)
+            {
+                pbGrid[i] = new PictureBox();
+                pbGrid[i].BackColor = Color.Gray;
+                pbGrid[i].Size = new Size(0, 0);
+            }
+            timer1 = new System.Windows.Forms.Timer();
+            timer1.Interval = 50;
+            timer1.Tick += new EventHandler(timer1_Tick);
+            timer2 = new System.Windows.Forms.Timer();
+            timer2.Interval = 200;
+            timer2.Tick += new EventHandler(timer2_Tick);
+            hScrollBar1.ValueChanged += new EventHandler(ScrollBars_ValueChanged);
+            vScrollBar1.ValueChanged += new EventHandler(ScrollBars_ValueChanged);
+            panel1.BackColor = Color.White;
+            panel1.MouseDown += new MouseEventHandler(panel1_MouseDown);
+            panel1.MouseMove += new MouseEventHandler(panel1_MouseMove);
+            panel1.MouseUp += new MouseEventHandler(panel1_MouseUp);
+            canvas.Controls.Add(panel1);
+            Controls.Add(canvas);
+            Controls.Add(hScrollBar1);
+            Controls.Add(vScrollBar1);
+        }
+
+        /// <summary>
         /// Each tick allows one auto-scroll step, and picBox_MouseMove clears Reason after
         /// stepping. This limits edge scrolling to 10 pixels per tick.
         /// </summary>
@@ -1283,6 +1319,36 @@ namespace BelreRex
             }
         }
 	
+        /// <summary>
+        /// The rubber band's edges follow the rectangle from the press point pnt to the mouse.
+        /// </summary>
+        private void panel1_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (!pressed) return;
+            tpnt = new Point(e.X, e.Y);
+            Rectangle r = Rectangle.FromLTRB(Math.Min(pnt.X, tpnt.X), Math.Min(pnt.Y, tpnt.Y), Math.Max(pnt.X, tpnt.X) + 1, Math.Max(pnt.Y, tpnt.Y) + 1);
+            pbGrid[0].Bounds = new Rectangle(r.Left, r.Top, r.Width, 1);
+            pbGrid[1].Bounds = new Rectangle(r.Left, r.Bottom - 1, r.Width, 1);
+            pbGrid[2].Bounds = new Rectangle(r.Left, r.Top, 1, r.Height);
+            pbGrid[3].Bounds = new Rectangle(r.Right - 1, r.Top, 1, r.Height);
+        }
+
+        /// <summary>
+        /// On release after a drag, what the rectangle overlaps is selected; the edges go.
+        /// </summary>
+        private void panel1_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (!pressed) return;
+            pressed = false;
+            for (int i = 0; i < pbGrid.Length; i++)
+            {
+                panel1.Controls.Remove(pbGrid[i]);
+                pbGrid[i].Size = new Size(0, 0);
+            }
+            if (Math.Abs(e.X - pnt.X) > 2 || Math.Abs(e.Y - pnt.Y) > 2)
+                SelArPic(new Point(Math.Min(pnt.X, e.X), Math.Min(pnt.Y, e.Y)), new Point(Math.Max(pnt.X, e.X), Math.Max(pnt.Y, e.Y)));
+        }
+
 	    public void OnlyFileOpener(string value, int x, int y, ElType elt, bool outside)
         {
             ElementsAdd(x, y, elt);
@@ -1466,7 +1532,7 @@ namespace BelreRex
                     {
                         // Assumes a four-character extension such as .htm. C:\docs\page.htm gives
                         // cutname "page" and the image folder C:\docs\page\.
-                        string[] strs = sfd.FileName.Split(Convert.ToChar(@"\"));
+                        string[] strs = sfd.FileName.Split('\\', '/');
                         string cutname = strs[strs.Length - 1].Remove(strs[strs.Length - 1].Length - 4, 4);
                         string path = sfd.FileName.Remove(sfd.FileName.Length - (4 + cutname.Length), 4 + cutname.Length) + @"\" + cutname + @"\";
                         System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(path);
