@@ -1398,7 +1398,10 @@ namespace BelreRex
 			    if (els[i].et == ElType.Equ) type = "equ";
 			    else if (els[i].et == ElType.Txt) type = "txt";
 			    else if (els[i].et == ElType.Gra) type = "gra";
-			    report += "\x03" + type + num + els[i].equation + num + Convert.ToString(els[i].Location.X - t.X) + num + Convert.ToString(els[i].Location.Y - t.Y) + num + els[i].vis.FontHeight.ToString() + num + els[i].vis.clr[0].ToArgb() + num + els[i].vis.clr[1].ToArgb() + num + els[i].vis.clr[2].ToArgb() + num + els[i].vis.clr[3].ToArgb();
+			    // A text block keeps its own size and colours in txt.
+			    int fh = els[i].et == ElType.Txt ? els[i].txt.FontHeight : els[i].vis.FontHeight;
+			    Color[] c = els[i].et == ElType.Txt ? els[i].txt.clr : els[i].vis.clr;
+			    report += "\x03" + type + num + els[i].equation + num + Convert.ToString(els[i].Location.X - t.X) + num + Convert.ToString(els[i].Location.Y - t.Y) + num + fh.ToString() + num + c[0].ToArgb() + num + c[1].ToArgb() + num + c[2].ToArgb() + num + c[3].ToArgb();
 		    }
 		    return report;
 	    }

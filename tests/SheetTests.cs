@@ -118,6 +118,7 @@ namespace BelreRex.Tests
             Type(c, "Hi");
             c.Insert("\r");
             Type(c, "there");
+            c.SetSize(16);
             c.Insert("SELECTALL");
             c.SetColor(Color.Red, 0);
             string saved = "BR35" + c.SaveCanvas(true);
@@ -132,6 +133,7 @@ namespace BelreRex.Tests
             }
             Assert.Equal("Hi\rthere", d.els[1].equation);
             Assert.Equal(Color.Red.ToArgb(), d.els[0].vis.clr[0].ToArgb());
+            Assert.Equal(16, d.els[1].txt.FontHeight);
             // the older format: tab-separated lines under a version below 35
             CanvasControl e = Sheet();
             e.OpenCanvas("BR34\nequ\t2*3\t36\t18\t12\t-16777216\t-1\t-1\t-16776961\ntxt\tnote\t90\t18\t10\t-16777216\t-1\t-1\t-16776961", true);
