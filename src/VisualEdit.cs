@@ -47,6 +47,17 @@ namespace BelreRex
 			return step > 0? t.Length- 1 : 0;
 		}
 		/// <summary>
+		/// Начало операнда, который кончается на e, со степенями и дробями перед ним
+		/// </summary>
+		private static int Primary(string[] t, int e)
+		{
+			int b= e;
+			if(t[e] == "!" && e > 0) b= Primary(t, e- 1);
+			else if(IsClose(t[e])) { b= Match(t, e); if(IsFn(t, b- 1)) b--; }
+			if(b > 1 && (t[b-1] == "^" || t[b-1] == "/")) b= Primary(t, b- 2);
+			return b;
+		}
+		/// <summary>
 		/// Позиция курсора в тексте по watch
 		/// </summary>
 		private static int Offset(string[] t, int[] w)
@@ -57,6 +68,8 @@ namespace BelreRex
 			if(w[1] < 0) return st[w[0]];
 			if(IsFn(t, w[0])) return st[Match(t, w[0]+ 1)+ 1];
 			if(IsOpen(t[w[0]])) return st[Match(t, w[0])+ 1];
+			// После дроби или степени - за скобкой правой стороны
+			if((t[w[0]] == "^" || t[w[0]] == "/") && w[0]+ 1 < t.Length && IsOpen(t[w[0]+1])) return st[Match(t, w[0]+ 1)+ 1];
 			return st[w[0]+ 1];
 		}
 		/// <summary>
@@ -80,6 +93,7 @@ namespace BelreRex
 					int o= Match(t, t1);
 					if(IsFn(t, o- 1)) return new int[2] { o- 1, 0 };
 					if(t[o] == "(") return new int[2] { o, 0 };
+					if(o > 0 && (t[o-1] == "^" || t[o-1] == "/")) return new int[2] { o- 1, 0 };
 					return Map(t, k- 1, depth+ 1);
 				}
 				if(t2 > -1 && (IsFn(t, t2) || t[t2] == "(")) return new int[2] { t2, -1 };
@@ -292,16 +306,26 @@ namespace BelreRex
 				if(s0 > -1) Apply(text.Remove(s0, s1- s0).Insert(s0, ins), s0+ (IsOpen(insert)? 1 : ins.Length));
 				else if(IsOp(insert) || insert == "!")
 				{
+					bool frac= insert == "/" || insert == "^";
 					string prev= (t > 0)? equation[t-1] : "(";
 					if(hash && (insert == "-" || insert == "±" || insert == "%") && (IsOpen(prev) || prev == ";" || prev == "=" || prev == "—"))
 						Apply(text.Remove(st[t], 1).Insert(st[t], insert), st[t]+ 1);
-					else if(w[1] == -1 && (Editable(equation, t) || IsFn(equation, t) || equation[t] == "("))
+					else if(w[1] == -1 && !(frac && hash) && (Editable(equation, t) || IsFn(equation, t) || equation[t] == "("))
 						Apply(text.Insert(st[t], insert), st[t]);
 					else
 					{
-						int e= IsFn(equation, t)? Match(equation, t+ 1) : (t > -1 && equation[t] == "(")? Match(equation, t) : t;
+						int e= IsFn(equation, t) || (t > -1 && t+ 1 < equation.Length && (equation[t] == "^" || equation[t] == "/") && IsOpen(equation[t+1]))?
+							Match(equation, t+ 1) : (t > -1 && equation[t] == "(")? Match(equation, t) : t;
 						int at= (e < 0)? text.Length : st[e+1];
-						Apply(text.Insert(at, insert), at+ insert.Length);
+						if(frac && e > -1)
+						{
+							// Дробь и степень - с фигурными скобками вокруг сторон, как их выделяет Drag
+							int b= Primary(equation, e);
+							if(IsClose(equation[e]) && Match(equation, e) >= b- 1 && Match(equation, e) <= b+ 1)
+								Apply(text.Insert(at, insert+ "{}"), at+ 2);
+							else Apply(text.Insert(at, "}"+ insert+ "{}").Insert(st[b], "{"), hash? st[b]+ 1 : at+ 4);
+						}
+						else Apply(text.Insert(at, insert), at+ insert.Length);
 					}
 				}
 				else if(hash) Apply(text.Remove(st[t], 1).Insert(st[t], ins), st[t]+ (IsOpen(insert)? 1 : ins.Length));

@@ -85,7 +85,7 @@ namespace BelreRex.Tests
         {
             CanvasControl c = Sheet();
             Type(c, "1/0=");
-            Assert.Equal("1/0=#", c.els[0].equation);
+            Assert.Equal("{1}/{0}=#", c.els[0].equation);
             ErrorProvider err = Find<ErrorProvider>(c);
             Assert.Equal(CanvasControl.Lang[57], err.Text);
             Assert.True(err.Top >= c.els[0].Bottom);

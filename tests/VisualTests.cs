@@ -113,7 +113,9 @@ namespace BelreRex.Tests
             // numerator and denominator by UP and DOWN
             vis = new Visual();
             t = Keys(vis, "", "5", "/", "2", "UP", "3", "DOWN", "4");
-            Assert.Equal("53/24", t);
+            Assert.Equal("{53}/{24}", t);
+            // the sides of a power are braced, so RIGHT leaves the exponent and Drag selects it whole
+            Assert.Equal("1+{x}^{2}*3", Keys(new Visual(), "", "1", "+", "x", "^", "2", "RIGHT", "*", "3"));
             // BACK does not break brackets; an emptied function goes whole
             vis = new Visual();
             t = Keys(vis, "", "(", "a", ")", "*", "c", "BACK", "BACK", "BACK");
