@@ -27,7 +27,13 @@ namespace BelreRex
 		/// Курсор и начало выделения (позиции в тексте); -1 - нет курсора
 		/// </summary>
 		protected int cursor = 0, anchor = -1;
-		protected StringFormat format = StringFormat.GenericTypographic;
+		protected StringFormat format = new StringFormat(StringFormat.GenericTypographic);
+
+		public TextControl()
+		{
+			// Пробелы в конце строки тоже занимают место
+			format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+		}
 
 		/// <summary>
 		/// Начальная инициализация: без курсора и выделения
@@ -111,12 +117,20 @@ namespace BelreRex
 			int h = (int)Math.Ceiling(font.GetHeight(g));
 			int line = Math.Max(0, Math.Min(lines.Length - 1, y / h)), start = 0;
 			for (int i = 0; i < line; i++) start += lines[i].Length + 1;
-			int col = 0;
-			while (col < lines[line].Length
-				&& g.MeasureString(lines[line].Substring(0, col) + lines[line][col], font, int.MaxValue, format).Width
-					- g.MeasureString(lines[line][col].ToString(), font, int.MaxValue, format).Width / 2 < x)
-				col++;
+			// Первый символ, середина которого правее точки (ширина начала строки растёт с длиной)
+			int col = 0, hi = lines[line].Length;
+			while (col < hi)
+			{
+				int m = (col + hi) / 2;
+				float mid = (Width(g, font, lines[line].Substring(0, m)) + Width(g, font, lines[line].Substring(0, m + 1))) / 2;
+				if (mid < x) col = m + 1;
+				else hi = m;
+			}
 			return start + col;
+		}
+		private float Width(Graphics g, Font font, string s)
+		{
+			return s == "" ? 0 : g.MeasureString(s, font, int.MaxValue, format).Width;
 		}
 		/// <summary>
 		/// Рисует текст построчно шрифтом Courier New с выделением и курсором
@@ -127,24 +141,24 @@ namespace BelreRex
 			Font font = new Font("Courier New", FontHeight, FontStyle.Regular);
 			string[] lines = text.Split('\r');
 			int h = (int)Math.Ceiling(font.GetHeight(g)), w = 4;
-			foreach (string l in lines) w = Math.Max(w, (int)g.MeasureString(l, font, int.MaxValue, format).Width + 3);
+			foreach (string l in lines) w = Math.Max(w, (int)Width(g, font, l) + 3);
 			Bitmap page = new Bitmap(w, h * lines.Length);
 			g = Graphics.FromImage(page);
 			g.FillRectangle(new SolidBrush(clr[2]), 0, 0, page.Width, page.Height);
 			int a = Math.Min(cursor, anchor < 0 ? cursor : anchor), b = Math.Max(cursor, anchor), start = 0;
 			for (int i = 0; i < lines.Length; i++)
 			{
-				for (int j = 0; j < lines[i].Length; j++)
-				{
-					bool s = anchor > -1 && start + j >= a && start + j < b;
-					float x = j == 0 ? 0 : g.MeasureString(lines[i].Substring(0, j), font, int.MaxValue, format).Width;
-					float cw = g.MeasureString(lines[i].Substring(0, j + 1), font, int.MaxValue, format).Width - x;
-					if (s) g.FillRectangle(new SolidBrush(clr[3]), x, i * h, cw, h);
-					g.DrawString(lines[i][j].ToString(), font, new SolidBrush(s ? clr[1] : clr[0]), x, i * h, format);
-				}
+				// Строка в три куска: до выделения, выделенный, после
+				int sa = Math.Max(0, Math.Min(lines[i].Length, a - start)), sb = Math.Max(sa, Math.Min(lines[i].Length, b - start));
+				if (anchor < 0) sa = sb = lines[i].Length;
+				float x1 = Width(g, font, lines[i].Substring(0, sa)), x2 = Width(g, font, lines[i].Substring(0, sb));
+				g.FillRectangle(new SolidBrush(clr[3]), x1, i * h, x2 - x1, h);
+				g.DrawString(lines[i].Substring(0, sa), font, new SolidBrush(clr[0]), 0, i * h, format);
+				g.DrawString(lines[i].Substring(sa, sb - sa), font, new SolidBrush(clr[1]), x1, i * h, format);
+				g.DrawString(lines[i].Substring(sb), font, new SolidBrush(clr[0]), x2, i * h, format);
 				if (cursor >= start && cursor <= start + lines[i].Length)
 				{
-					int x = (int)g.MeasureString(lines[i].Substring(0, cursor - start), font, int.MaxValue, format).Width;
+					int x = (int)Width(g, font, lines[i].Substring(0, cursor - start));
 					g.DrawLine(new Pen(clr[0]), x, i * h + 1, x, i * h + h - 2);
 				}
 				start += lines[i].Length + 1;
