@@ -205,7 +205,8 @@ namespace BelreRex
 			int s0= -1, s1= -1;
 			if(sel[0] > -1 && sel[1] >= sel[0] && sel[0] < equation.Length)
 			{ s0= st[sel[0]]; s1= st[Math.Min(sel[1], equation.Length- 1)+ 1]; }
-			sel= new int[2] { -1, -1 };
+			// Копирование оставляет выделение
+			if(insert != "COPY") sel= new int[2] { -1, -1 };
 			if(insert == "UNDO" || insert == "REDO")
 			{
 				Undos u= null;
