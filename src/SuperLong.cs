@@ -28,6 +28,11 @@ namespace BelreRex
         /// Разбор строки в системе счисления radix (от 2 до 36), с необязательным минусом впереди.
         /// </summary>
         public SuperLong(string value, int radix)
+            : this(Parse(value, radix))
+        {
+        }
+
+        private static BigInteger Parse(string value, int radix)
         {
             if (radix < 2 || radix > 36)
                 throw new Exception(CanvasControl.Lang[56]);
@@ -44,9 +49,7 @@ namespace BelreRex
                     throw new Exception(CanvasControl.Lang[46] + value);
                 res = res * radix + d;
             }
-            this.value = minus ? -res : res;
-            if (dataLength > maxLength)
-                throw new Exception(CanvasControl.Lang[54]);
+            return minus ? -res : res;
         }
 
         /// <summary>
