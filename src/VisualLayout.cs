@@ -51,8 +51,7 @@ namespace BelreRex
 				if(s == "{" || fn) { Mark(s, num); return; }
 			}
 			if(s == "}" || s == ")") { Mark(s, num); return; }
-			Graphics gm= Graphics.FromImage(new Bitmap(1, 1));
-			SizeF name= gm.MeasureString(s, font);
+			SizeF name= g.MeasureString(s, font);
 			int n= (value.type == EquType.Operator)? ((s == "!")? 1 : 2) : value.rev;
 			// Кусков графика 9, из них рисуются первые пять
 			bool line= s == CanvasControl.Type[(int)Type.Line] && value.rev == 9;
@@ -107,7 +106,7 @@ namespace BelreRex
 			else if(s == CanvasControl.Type[(int)Type.Integral] && n == 2)
 			{
 				// d/dx слева, выражение справа
-				SizeF d= gm.MeasureString("d", font);
+				SizeF d= g.MeasureString("d", font);
 				maxC= Math.Max((int)d.Height, p[0].center);
 				int fr= (int)d.Width+ p[1].bmp.Width+ 2;
 				pt[1]= new Point(2+ (int)d.Width, maxC+ 2);
@@ -183,7 +182,7 @@ namespace BelreRex
 				// Знак с верхним пределом над ним и нижним под ним, функция справа;
 				// у интеграла после функции "d" и переменная, у суммы и произведения снизу "i=a"
 				bool intg= s == CanvasControl.Type[(int)Type.Sum];
-				SizeF eq= gm.MeasureString(intg? "d" : "=", font);
+				SizeF eq= g.MeasureString(intg? "d" : "=", font);
 				int row= intg? p[2].bmp.Width : p[1].bmp.Width+ (int)eq.Width+ p[2].bmp.Width;
 				int mid= Math.Max(p[3].bmp.Width, row)/2, sign= intg? 25 : 22;
 				int top= Math.Max(0, p[0].center- p[3].bmp.Height- sign/2);
@@ -211,7 +210,7 @@ namespace BelreRex
 			else if(s == CanvasControl.Type[(int)Type.Type] && n == 1)
 			{
 				// Буква T справа сверху
-				SizeF t= gm.MeasureString("T", font);
+				SizeF t= g.MeasureString("T", font);
 				pt[0]= new Point(0, (int)t.Height/2);
 				w= p[0].bmp.Width+ (int)t.Width; h= Math.Max((int)t.Height, pt[0].Y+ p[0].bmp.Height);
 				center= maxC= pt[0].Y+ p[0].center;
@@ -220,7 +219,7 @@ namespace BelreRex
 					|| s == CanvasControl.Type[(int)Type.Alg]) && n == 3)
 			{
 				// M или A с двумя индексами, матрица в скобках
-				int m= (int)gm.MeasureString("M", font).Width;
+				int m= (int)g.MeasureString("M", font).Width;
 				int need1= m+ p[2].bmp.Width+ p[1].bmp.Width+ 1;
 				pt[0]= new Point(need1+ 6, 1);
 				center= maxC= 1+ p[0].center;
@@ -238,7 +237,7 @@ namespace BelreRex
 			else
 			{
 				// Имя, затем аргументы в скобках через разделитель; open - число аргументов
-				int sep= (int)gm.MeasureString(";", font).Width, x= (int)name.Width+ 6;
+				int sep= (int)g.MeasureString(";", font).Width, x= (int)name.Width+ 6;
 				maxC= (int)name.Height/2;
 				for(int k= 0; k < n; k++) maxC= Math.Max(maxC, p[k].center+ 1);
 				for(int k= 0; k < n; k++)
