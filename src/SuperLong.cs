@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Numerics;
 
 namespace BelreRex
@@ -25,31 +26,19 @@ namespace BelreRex
         }
 
         /// <summary>
-        /// Разбор строки в системе счисления radix (от 2 до 36), с необязательным минусом впереди.
+        /// Разбор десятичной строки (все вызовы передают radix 10), с необязательным минусом впереди.
         /// </summary>
         public SuperLong(string value, int radix)
-            : this(Parse(value, radix))
+            : this(Parse(value))
         {
         }
 
-        private static BigInteger Parse(string value, int radix)
+        private static BigInteger Parse(string value)
         {
-            if (radix < 2 || radix > 36)
-                throw new Exception(CanvasControl.Lang[56]);
-            string s = value.Trim();
-            bool minus = s.StartsWith("-");
-            if (minus) s = s.Substring(1);
-            if (s.Length == 0)
+            BigInteger res;
+            if (!BigInteger.TryParse(value.Trim(), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out res))
                 throw new Exception(CanvasControl.Lang[46] + value);
-            BigInteger res = BigInteger.Zero;
-            foreach (char c in s.ToLowerInvariant())
-            {
-                int d = c >= '0' && c <= '9' ? c - '0' : c >= 'a' && c <= 'z' ? c - 'a' + 10 : radix;
-                if (d >= radix)
-                    throw new Exception(CanvasControl.Lang[46] + value);
-                res = res * radix + d;
-            }
-            return minus ? -res : res;
+            return res;
         }
 
         /// <summary>
@@ -103,16 +92,6 @@ namespace BelreRex
         public static bool operator >(SuperLong c1, SuperLong c2) { return c1.value > c2.value; }
         public static bool operator <=(SuperLong c1, SuperLong c2) { return c1.value <= c2.value; }
         public static bool operator >=(SuperLong c1, SuperLong c2) { return c1.value >= c2.value; }
-
-        public override bool Equals(object o)
-        {
-            return o is SuperLong && ((SuperLong)o).value == value;
-        }
-
-        public override int GetHashCode()
-        {
-            return value.GetHashCode();
-        }
 
         public SuperLong abs()
         {
