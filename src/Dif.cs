@@ -229,25 +229,25 @@ namespace BelreRex
             try { start = Convert.ToInt16(equ.EquDecision(value[2].arr).Replace("@", "")); end = Convert.ToInt16(equ.EquDecision(value[3].arr).Replace("@", "")); }
             catch { throw new Exception(CanvasControl.Lang[5]); }
             // Each of the |end - start| + 1 terms copies the body, and each term after the first
-            // adds one operator. Example: a 3-token body from 1 to 4 gives 4·3 + 3 = 15 = 4·4 - 1.
-            EquImage[] res = new EquImage[(Math.Abs(end - start) + 1) * (value[0].arr.Length + 1) - 1];
-            int i = 0; int num = 0; int j = start;
+            // adds one operator. The index counts from start towards end, down when end is smaller.
+            System.Collections.Generic.List<EquImage> res = new System.Collections.Generic.List<EquImage>();
+            int i = 0; int j = start;
             while (i < Math.Abs(end - start) + 1)
             {
                 // A body token becomes the current index value only when its equ, type and rev all
-                // match the first token of value[1].
+                // match the first token of value[1]. A negative value is written as Drob writes it: 0 n -.
                 for (int n = 0; n < value[0].arr.Length; n++)
                     if (value[1].arr[0].equ == value[0].arr[n].equ && value[1].arr[0].type == value[0].arr[n].type && value[1].arr[0].rev == value[0].arr[n].rev)
-                        res[num++] = new EquImage(Convert.ToString(j), EquType.Operand, 0);
+                        res.AddRange(((Drob)j).ToEI());
                     else
-                        res[num++] = new EquImage(value[0].arr[n].equ, value[0].arr[n].type, value[0].arr[n].rev);
+                        res.Add(new EquImage(value[0].arr[n].equ, value[0].arr[n].type, value[0].arr[n].rev));
                 // Placing the operator after the second and later terms keeps postfix order: t1 t2
                 // + t3 +.
                 if (i > 0)
-                    res[num++] = new EquImage(sum ? "+" : "*", EquType.Operator, 2);
-                i++; j++;
+                    res.Add(new EquImage(sum ? "+" : "*", EquType.Operator, 2));
+                i++; j += end < start ? -1 : 1;
             }
-            return new OPZAlg(res).ToNumEI();
+            return new OPZAlg(res.ToArray()).ToNumEI();
         }
         public string Simplify(EquImage[] value)
         {

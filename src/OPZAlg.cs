@@ -627,9 +627,8 @@ namespace BelreRex
                                 {
                                     ComplexDec dec = new ComplexDec();
                                     EquImage[] temp = dec.EquDecision(new EquImage[3] { loc.fin1[i].ea[0], loc.fin1[j].ea[0], new EquImage("*", EquType.Operator, 2) });
-                                    // A product that stays as it is, such as 4*i or i*4, is not folded again.
-                                    string a = loc.fin1[i].ea[0].equ, b = loc.fin1[j].ea[0].equ;
-                                    if (temp.Length == 3 && (temp[0].equ == a && temp[1].equ == b || temp[0].equ == b && temp[1].equ == a)) continue;
+                                    // A result that is neither one token nor a plain quotient, such as 4*i, is left alone.
+                                    if (temp.Length != 1 && (temp.Length != 3 || temp[2].equ != "/")) continue;
                                     loc.Replace(i, new EquArr[1] { new EquArr(temp) });
                                     loc.Remove(j);
                                     // After each fold both indices start again from zero, because
@@ -717,7 +716,8 @@ namespace BelreRex
                                     break;
                                 }
                         // A numeric numerator and a numeric denominator other than "1" are divided
-                        // by ComplexDec, and a changed result is split again with Localize. If the
+                        // by ComplexDec, and a changed result that is one token or a plain quotient
+                        // is split again with Localize; any other result is left alone. If the
                         // result is a single token, Localize returns it as the first part with an
                         // empty second part, so that denominator factor goes away.
                         for (i = 0; i < loc.fin1.Length; ++i)
@@ -726,6 +726,7 @@ namespace BelreRex
                                 {
                                     ComplexDec dec = new ComplexDec();
                                     EquImage[] temp = dec.EquDecision(new EquImage[3] { loc.fin1[i].ea[0], loc.fin2[j].ea[0], new EquImage("/", EquType.Operator, 2) });
+                                    if (temp.Length != 1 && (temp.Length != 3 || temp[2].equ != "/")) continue;
                                     if (temp.Length != 3 || !(loc.fin1[i].ea[0].equ == temp[0].equ) || !(loc.fin2[j].ea[0].equ == temp[1].equ) || !(new EquImage("/", EquType.Operator, 2).equ == temp[2].equ))
                                     {
                                         EquFinImage loc2 = Localize(temp, temp.Length - 1);

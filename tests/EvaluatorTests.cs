@@ -29,6 +29,10 @@ namespace BelreRex.Tests
         [InlineData("invert{mat{1;2;3;4;2;2}}", "mat{-2;1;{3}/{2};-{1}/{2};2;2}")]
         [InlineData("sum{i;i;1;4}", "10")]
         [InlineData("product{i;i;1;4}", "24")]
+        [InlineData("sum{i;i;-2;2}", "0")]
+        [InlineData("sum{i*i;i;-2;1}", "6")]
+        [InlineData("sum{i;i;4;1}", "10")]
+        [InlineData("product{i;i;3;1}", "6")]
         [InlineData("sin{0}+ln{e}+log{8;2}+5!", "124")]
         [InlineData("a2t{1+i}", "{7071}/{5000}*(cos{{3927}/{5000}}+i*sin{{3927}/{5000}})")]
         public void NumericAnswer(string text, string answer)
@@ -47,9 +51,19 @@ namespace BelreRex.Tests
         [InlineData("diff{x^2;x}", "2*x")]
         [InlineData("2*x*3", "6*x")]
         [InlineData("3+4*i", "3+4*i")]
+        [InlineData("i/2", "{1}/{2}*i")]
+        [InlineData("0.5*i", "{1}/{2}*i")]
+        [InlineData("1/(2*i)", "{1}/{2*i}")]
+        [InlineData("(2*x)/(4*i)", "{x}/{2*i}")]
         public void SymbolicAnswer(string text, string answer)
         {
-            Assert.Equal(answer, Eval(text, symbolic: true));
+            // Folds that undo each other never return: the answer must come within a time limit.
+            string result = null;
+            System.Threading.Thread t = new System.Threading.Thread(() => result = Eval(text, symbolic: true));
+            t.IsBackground = true;
+            t.Start();
+            Assert.True(t.Join(10000), "no answer within 10 s");
+            Assert.Equal(answer, result);
         }
 
         [Fact]
