@@ -23,7 +23,7 @@ namespace BelreRex.Example
             canvas.LangSel("EN", "EURO");
             canvas.num = 4;
             canvas.length = 70;
-            canvas.fraction = 1;
+            canvas.fraction = 2;
             canvas.anstype = 0;
             canvas.sysset = 0;
             canvas.corner = 0;
@@ -37,6 +37,12 @@ namespace BelreRex.Example
             KeyPress += OnKeyPress;
             if (file != null && File.Exists(file))
                 canvas.OpenCanvas(File.ReadAllText(file), true);
+        }
+
+        // Arrows and Tab reach OnKeyDown instead of moving the focus.
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            return false;
         }
 
         private void OnKeyPress(object sender, KeyPressEventArgs e)
@@ -61,7 +67,6 @@ namespace BelreRex.Example
                     case Keys.E: canvas.ExportHTML(); break;
                     // The file starts with a version field (characters 2 and 3) that OpenCanvas reads.
                     case Keys.S: if (file != null) File.WriteAllText(file, "BR35" + canvas.SaveCanvas(true)); break;
-                    case Keys.O: if (file != null && File.Exists(file)) canvas.OpenCanvas(File.ReadAllText(file), true); break;
                 }
             else
                 switch (e.KeyCode)

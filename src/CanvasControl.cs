@@ -986,7 +986,7 @@ namespace BelreRex
 
 	    public void Insert(string value)
 	    {            
-            if (value == fun.ToString()) value = ";";
+            if (value == fun.ToString() && !(inPic && els[picNum].et == ElType.Txt)) value = ";";
             panel1.Controls.Remove(err);
             
 		    if (value == "INSERTTEXT") { ElementsAdd(X, Y, ElType.Txt); value = ""; }
@@ -1376,6 +1376,8 @@ namespace BelreRex
 	    /// </summary>
 	    public string SaveCanvas(bool outside)
 	    {
+		    // An empty sheet holds one null slot and writes no records.
+		    if (els[0] == null) return "";
 		    Point t = els[picNum].Location;
 		    // For copying, only selected elements are written, with positions relative to the
 		    // selection's top-left corner, so a paste lands at the cursor. For saving, all

@@ -18,7 +18,7 @@ namespace BelreRex.Tests
             c.LangSel("EN", "EURO");
             c.num = 4;
             c.length = 70;
-            c.fraction = 1;
+            c.fraction = 2;
             c.fontsize = 10;
             c.clr = new Color[] { Color.Black, Color.White, Color.White, Color.Blue };
             c.ScrollLength = 17;
@@ -144,6 +144,16 @@ namespace BelreRex.Tests
         }
 
         [Fact]
+        public void EmptySheetSavesAndOpens()
+        {
+            string saved = "BR35" + Sheet().SaveCanvas(true);
+            Assert.Equal("BR35", saved);
+            CanvasControl d = Sheet();
+            d.OpenCanvas(saved, true);
+            Assert.DoesNotContain(d.els, el => el != null);
+        }
+
+        [Fact]
         public void CopyPasteSelectAllAndDelete()
         {
             CanvasControl c = Sheet();
@@ -249,6 +259,11 @@ namespace BelreRex.Tests
             Type(c, "x ");
             Assert.Equal(ElType.Txt, c.els[0].et);
             Assert.Equal("x ", c.els[0].equation);
+            // the argument separator typed in a text block stays as typed
+            c = Sheet();
+            c.Insert("INSERTTEXT");
+            Type(c, "a" + CanvasControl.fun + "b");
+            Assert.Equal("a" + CanvasControl.fun + "b", c.els[0].equation);
         }
 
         [Fact]
