@@ -979,7 +979,11 @@ namespace BelreRex
 					if(watch[1] > -1)
 						g.DrawLine(pen[a], page.Width-1, 1, page.Width-1, page.Height-1);
 					else
-						g.DrawLine(pen[a], 0, 1, 0, page.Height-1);
+					{
+						// Внутри имени функции - за буквой -watch[1]-2
+						int cx= (watch[1] < -1)? (int)g.MeasureString(value.equ.Substring(0, -watch[1]- 1), font).Width- 1 : 0;
+						g.DrawLine(pen[a], cx, 1, cx, page.Height-1);
+					}
 					// Для drag'ов рисует квадрат
 					if(value.equ== CanvasControl.Type[(int)Type.Matrix]
 							|| value.equ== CanvasControl.Type[(int)Type.Table]

@@ -26,6 +26,13 @@ namespace BelreRex
 			return k >= 0 && k < t.Length && !IsOp(t[k]) && !IsOpen(t[k]) && !IsClose(t[k])
 				&& t[k] != ";" && t[k] != "!" && t[k] != "@" && !IsFn(t, k);
 		}
+		/// <summary>
+		/// Курсор внутри имени функции: за буквой -w[1]-2
+		/// </summary>
+		private static bool InName(string[] t, int[] w)
+		{
+			return w[1] < -1 && IsFn(t, w[0]);
+		}
 		private static int[] Starts(string[] t)
 		{
 			int[] st= new int[t.Length+ 1];
@@ -65,6 +72,7 @@ namespace BelreRex
 			int[] st= Starts(t);
 			if(w[0] < 0 || w[0] >= t.Length) return st[t.Length];
 			if(Editable(t, w[0])) return st[w[0]]+ Math.Max(0, Math.Min(w[1]+ 1, t[w[0]].Length));
+			if(InName(t, w)) return st[w[0]]- w[1]- 1;
 			if(w[1] < 0) return st[w[0]];
 			if(IsFn(t, w[0])) return st[Match(t, w[0]+ 1)+ 1];
 			if(IsOpen(t[w[0]])) return st[Match(t, w[0])+ 1];
@@ -73,7 +81,7 @@ namespace BelreRex
 			return st[w[0]+ 1];
 		}
 		/// <summary>
-		/// watch по позиции в тексте: внутри операнда, иначе у видимого знака или функции
+		/// watch по позиции в тексте: внутри операнда или имени функции, иначе у видимого знака или функции
 		/// </summary>
 		private static int[] Map(string[] t, int k, int depth)
 		{
@@ -85,6 +93,7 @@ namespace BelreRex
 				if(st[j] <= k && k < st[j+1] && t2 < 0) t2= j;
 			}
 			if(Editable(t, t1)) return new int[2] { t1, k- 1- st[t1] };
+			if(IsFn(t, t1) && k < st[t1+1]) return new int[2] { t1, st[t1]- k- 1 };
 			if(Editable(t, t2)) return new int[2] { t2, -1 };
 			if(depth < 20)
 			{
@@ -237,14 +246,23 @@ namespace BelreRex
 			else if(insert == CanvasControl.Type[(int)Type.Line])
 				Apply(insert+ "{#;#;#;#;#;63;63;0;1}", insert.Length+ 1);
 			else if(insert.StartsWith("=") || insert.StartsWith("—"))
+			{
+				// Ответ не ставит курсор, если его не было
+				bool none= watch[0] < 0;
 				Apply(text+ insert, k);
+				if(none) watch= new int[2] { -1, -1 };
+			}
 			else if(insert == "LEFT" || insert == "RIGHT")
 			{
 				int d= (insert == "LEFT")? -1 : 1;
+				// Вправо из имени функции - как от его начала
+				int[] from= (d > 0 && InName(equation, w))? new int[2] { w[0], -1 } : w;
 				for(int j= k+ d; j >= 0 && j <= text.Length; j+= d)
 				{
 					int[] m= Map(equation, j, 0);
-					if(m[0] != w[0] || m[1] != w[1]) { watch= m; break; }
+					// Скрытые поля и буквы имени функции проходятся
+					bool hidden= m[0] > -1 && m[0] < equ.Length && equ[m[0]] != null && !equ[m[0]].visible;
+					if((m[0] != from[0] || m[1] != from[1]) && !hidden && !InName(equation, m)) { watch= m; break; }
 				}
 			}
 			else if(insert == "UP" || insert == "DOWN")
@@ -272,7 +290,7 @@ namespace BelreRex
 					int u= -1;
 					for(int j= 0; j < equation.Length; j++) if(st[j] <= ch && ch < st[j+1]) u= j;
 					if(u < 0) { }
-					else if(Editable(equation, u)) Apply(text.Remove(ch, 1), ch);
+					else if(Editable(equation, u) || u == t && InName(equation, w)) Apply(text.Remove(ch, 1), ch);
 					else if(IsOp(equation[u]) || equation[u] == ";" || equation[u] == "!")
 					{
 						// Знак уходит вместе с "#" после него и "@" перед ним
@@ -304,13 +322,21 @@ namespace BelreRex
 			{
 				string ins= insert;
 				if(IsOpen(insert)) ins= insert+ ((insert == "(")? ")" : "}");
-				if(s0 > -1) Apply(text.Remove(s0, s1- s0).Insert(s0, ins), s0+ (IsOpen(insert)? 1 : ins.Length));
+				// Курсор за вставкой, в скобках или на первом "#" шаблона
+				int c= (ins.Length > 1 && ins.IndexOf('#') > -1)? ins.IndexOf('#') : IsOpen(insert)? 1 : ins.Length;
+				if(s0 > -1) Apply(text.Remove(s0, s1- s0).Insert(s0, ins), s0+ c);
 				else if(IsOp(insert) || insert == "!")
 				{
 					bool frac= insert == "/" || insert == "^";
 					string prev= (t > 0)? equation[t-1] : "(";
 					if(hash && (insert == "-" || insert == "±" || insert == "%") && (IsOpen(prev) || prev == ";" || prev == "=" || prev == "—"))
 						Apply(text.Remove(st[t], 1).Insert(st[t], insert), st[t]+ 1);
+					else if(insert != "!" && (Editable(equation, t) && w[1] > -1 && w[1] < equation[t].Length- 1 || InName(equation, w) && !frac))
+					{
+						// Знак внутри операнда или имени делит его у курсора, дробь и степень - со скобками вокруг частей
+						if(frac) Apply(text.Insert(st[t+1], "}").Insert(k, "}"+ insert+ "{").Insert(st[t], "{"), k+ 4);
+						else Apply(text.Insert(k, insert), k+ insert.Length);
+					}
 					else if(w[1] == -1 && !(frac && hash) && (Editable(equation, t) || IsFn(equation, t) || equation[t] == "("))
 						Apply(text.Insert(st[t], insert), st[t]);
 					else
@@ -329,8 +355,8 @@ namespace BelreRex
 						else Apply(text.Insert(at, insert), at+ insert.Length);
 					}
 				}
-				else if(hash) Apply(text.Remove(st[t], 1).Insert(st[t], ins), st[t]+ (IsOpen(insert)? 1 : ins.Length));
-				else Apply(text.Insert(k, ins), k+ (IsOpen(insert)? 1 : ins.Length));
+				else if(hash) Apply(text.Remove(st[t], 1).Insert(st[t], ins), st[t]+ c);
+				else Apply(text.Insert(k, ins), k+ c);
 			}
 			if(edit) UndoRedo();
 		}

@@ -129,6 +129,30 @@ namespace BelreRex.Tests
         }
 
         [Fact]
+        public void EditingInsideNamesOperandsAndTemplates()
+        {
+            // letters typed before a function name land in the order typed
+            Assert.Equal("arcsin{x}", Keys(new Visual(), "", "s", "i", "n", "{", "x", "LEFT", "LEFT", "a", "r", "c"));
+            // an operator inside an operand splits it at the cursor; / and ^ brace both parts
+            Assert.Equal("12+34", Keys(new Visual(), "", "1", "2", "3", "4", "LEFT", "LEFT", "+"));
+            Assert.Equal("{a}/{b}", Keys(new Visual(), "", "a", "b", "LEFT", "/"));
+            // a template leaves the cursor on its first cell; RIGHT passes over the hidden sizes
+            Visual vis = new Visual();
+            string t = Keys(vis, "", "mat{#;#;#;#;2;2}", "1", "RIGHT", "2", "RIGHT", "3", "RIGHT", "4", "RIGHT", "RIGHT", "5");
+            Assert.Equal("mat{1;2;3;4;2;2}$5", t);
+            vis.Init(t = "mat{1;2;3;4;2;2}");
+            Assert.Equal("mat{1;2;3;45;2;2}", Keys(vis, t, "LEFT", "5"));
+            // an answer appended where no cursor is shown draws none
+            Bitmap plain = vis.Init("a+1=4").bmp;
+            vis.Init("a+1");
+            Bitmap answered = vis.Action("a+1", "=4").bmp;
+            Assert.Equal(plain.Size, answered.Size);
+            for (int x = 0; x < plain.Width; x++)
+                for (int y = 0; y < plain.Height; y++)
+                    Assert.Equal(plain.GetPixel(x, y), answered.GetPixel(x, y));
+        }
+
+        [Fact]
         public void SelectionIsReplacedOrCut()
         {
             Visual vis = new Visual();
