@@ -313,14 +313,12 @@ namespace BelreRex
             double Re = Convert.ToDouble(this.Re.numerator.ToString());
             double iden = Convert.ToDouble(this.Im.denumerator.ToString());
             double rden = Convert.ToDouble(this.Re.denumerator.ToString());
-            // For Re = 0 the result is ±π/2, or 0 when Im is also 0. For Re < 0 it is π plus the
-            // arctangent, so it lies between π/2 and 3π/2. Only the numerators decide the branch.
+            // For Re = 0 the result is ±π/2, or 0 when Im is also 0. Otherwise it lies in the
+            // principal range above -π and up to π. Only the numerators decide the branch.
             if (Re == 0)
                 arg = Math.Sign(Im) * pi / 2;
-            else if (Re > 0)
+            else
                 arg = Math.Atan2(Im * rden, iden * Re);
-            else if (Re < 0)
-                arg = pi + Math.Atan((Im * rden) / (iden * Re));
             return new Drob(arg, 1);
         }
 

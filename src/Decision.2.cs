@@ -140,9 +140,10 @@ namespace BelreRex
                         //рабочая копия функции
                         Parametr[] paramcopy = new Parametr[pars.Length];
                         // Deep copy of the definitions, so substituting arguments leaves
-                        // pars[a].ans intact for later calls.
+                        // pars[a].ans intact for later calls. An empty slot stays empty.
                         for (int k = 0; k < pars.Length; k++)
                         {
+                            if (pars[k] == null) continue;
                             EquImage[] ccc = new EquImage[pars[k].ans.Length];
                             string[] vvv = null;
                             if (pars[k].var != null)
@@ -181,10 +182,11 @@ namespace BelreRex
                                         tmp[h] = paramcopy[a].ans[t];
                                     paramcopy[a].ans = tmp;
                                     // Skips the inserted tokens so an argument is not scanned for
-                                    // parameter names again. bl is rebuilt because the indices
-                                    // have shifted.
+                                    // parameter names again, not even by the later parameters.
+                                    // bl is rebuilt because the indices have shifted.
                                     j += sbrs[k].arr.Length - 1;
                                     bl = Truether(paramcopy[a].ans);
+                                    break;
                                 }
 
                         //удаляем параметр-функцию и вместо него пишем параметр-переменную с ее возвращаемым значением
@@ -334,16 +336,15 @@ namespace BelreRex
         public static void SaveBitmapToFile(Image image, string szPath)
         {
             // File.Create replaces an existing file.
-            FileStream fs = File.Create(szPath);
-            SaveBitmapToStream(image, fs);
-            fs.Close();
+            using (FileStream fs = File.Create(szPath))
+                SaveBitmapToStream(image, fs);
         }
 
         public static void SaveBitmapToStream(Image image, Stream stream)
         {
             // The cast throws InvalidCastException for images that are not Bitmap.
             Bitmap bt = (Bitmap)image;
-            int nSize = 54 + ((bt.Height * (bt.Width * 3 + 3)) & ~3);
+            int nSize = 54 + bt.Height * ((bt.Width * 3 + 3) & ~3);
 
             byte[] bFile = new byte[nSize];
 

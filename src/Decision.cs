@@ -98,45 +98,48 @@ namespace BelreRex
                     else
                     {
                         // A negative exponent is made positive by replacing the base with its
-                        // reciprocal. Both assignments write into the operands' own arrays.
-                        if (c2.nums[i].numerator < 0)
+                        // reciprocal. b and p are this pair's own copies, so the operands stay
+                        // as they were for the other pairs and for the caller.
+                        GraphDrob b = c1.nums[j], p = c2.nums[i];
+                        if (p.numerator < 0)
                         {
-                            c1.nums[j] = 1 / c1.nums[j];
-                            c2.nums[i].numerator = -c2.nums[i].numerator;
+                            b = 1 / b;
+                            p = -p;
                         }
                         // An exponent whose numerator and denumerator are both large is replaced
                         // by its value rounded to four places over 1, e.g. 355/113 becomes
                         // 3.1416/1. The new denumerator of 1 ends the loop.
-                        while ((c2.nums[i].numerator > 100 && c2.nums[i].denumerator > 10) || (c2.nums[i].denumerator > 100 && c2.nums[i].numerator > 10))
-                            c2.nums[i] = new GraphDrob(Math.Round(c2.nums[i].ToDouble(), 4), 1);
+                        while ((p.numerator > 100 && p.denumerator > 10) || (p.denumerator > 100 && p.numerator > 10))
+                            p = new GraphDrob(Math.Round(p.ToDouble(), 4), 1);
                         // The base is raised to the integer numerator first, and the denumerator
                         // is handled as a root below.
-                        if (c2.nums[i].numerator != 1)
-                            c1.nums[j] = new GraphDrob(Math.Pow(c1.nums[j].ToDouble(), c2.nums[i].numerator), 1);
+                        if (p.numerator != 1)
+                            b = new GraphDrob(Math.Pow(b.ToDouble(), p.numerator), 1);
                         // A zero denumerator replaces the base with the fraction 1/0 before the
                         // root step.
-                        if (c2.nums[i].denumerator == 0)
+                        if (p.denumerator == 0)
                         {
-                            c1.nums[j].numerator = 1;
-                            c1.nums[j].denumerator = 0;
+                            b = new GraphDrob(b);
+                            b.numerator = 1;
+                            b.denumerator = 0;
                         }
                         // An even denumerator with a negative base has no real root and gives NaN.
                         // For an odd denumerator d, a negative base gives |base|^(1/d) times
                         // cos((π + 2π·⌊d/2⌋)/d). For odd d that angle is always π, so the factor
                         // is -1; e.g. d=3 gives (π+2π)/3 = π. A denumerator of 1 keeps the powered
                         // base as it is.
-                        if (c2.nums[i].denumerator % 2 == 0)
-                            if (c1.nums[j].numerator >= 0)
-                                res[k] = new GraphType(new double[] { Math.Pow(c1.nums[j].ToDouble(), 1 / c2.nums[i].denumerator) });
+                        if (p.denumerator % 2 == 0)
+                            if (b.numerator >= 0)
+                                res[k] = new GraphType(new double[] { Math.Pow(b.ToDouble(), 1 / p.denumerator) });
                             else
                                 res[k] = new GraphType(new double[] { double.NaN });
-                        else if (c2.nums[i].denumerator != 1)
-                            if (c1.nums[j].ToDouble() >= 0)
-                                res[k] = new GraphType(new double[] { Math.Pow(Math.Abs(c1.nums[j].ToDouble()), 1 / c2.nums[i].denumerator) });
+                        else if (p.denumerator != 1)
+                            if (b.ToDouble() >= 0)
+                                res[k] = new GraphType(new double[] { Math.Pow(Math.Abs(b.ToDouble()), 1 / p.denumerator) });
                             else
-                                res[k] = new GraphType(new double[] { Math.Pow(Math.Abs(c1.nums[j].ToDouble()), 1 / c2.nums[i].denumerator) * Math.Cos((Math.PI + 2 * Math.PI * (int)(c2.nums[i].denumerator / 2)) / c2.nums[i].denumerator) });
+                                res[k] = new GraphType(new double[] { Math.Pow(Math.Abs(b.ToDouble()), 1 / p.denumerator) * Math.Cos((Math.PI + 2 * Math.PI * (int)(p.denumerator / 2)) / p.denumerator) });
                         else
-                            res[k] = new GraphType(new GraphDrob[] { c1.nums[j] });
+                            res[k] = new GraphType(new GraphDrob[] { b });
                     }
 
                     k++;

@@ -153,7 +153,7 @@ namespace BelreRex
                     // A token with '|' or '¦' at position 1 to 3 takes a stack slot but gets no
                     // value. The per-row pass stops at the first such token, so only the
                     // expression before them is plotted.
-                    if ((image[i].equ.Length > 1 && (image[i].equ[1] == '|' || image[i].equ[1] == '¦')) || (image[i].equ.Length > 2 && (image[i].equ[2] == '|' || image[i].equ[2] == '¦')) || (image[i].equ.Length > 3 && (image[i].equ[3] == '|' || image[i].equ[3] == '¦')) || image[i] == null)
+                    if (image[i] == null || (image[i].equ.Length > 1 && (image[i].equ[1] == '|' || image[i].equ[1] == '¦')) || (image[i].equ.Length > 2 && (image[i].equ[2] == '|' || image[i].equ[2] == '¦')) || (image[i].equ.Length > 3 && (image[i].equ[3] == '|' || image[i].equ[3] == '¦')))
                     {
                         finishNum++;
                         continue;
@@ -179,15 +179,15 @@ namespace BelreRex
                         try
                         {
                             Sort3(image[i]);
-                            finishNum -= image[i].rev - 1;
                         }
                         catch (Exception e)
                         {
                             // Only tab-marked messages escape. Other failures inside Sort3 are
-                            // ignored, and finishNum is not adjusted for that token.
+                            // ignored, and finishNum is adjusted for that token all the same.
                             if (e.Message.StartsWith("\t"))
                                 throw new Exception(e.Message.TrimStart('\t'));
                         }
+                        finishNum -= image[i].rev - 1;
                     }
                 }
                 catch (Exception e)
@@ -225,7 +225,7 @@ namespace BelreRex
                     i = 0;
                     for (; i < image.Length - 1; i++)
                     {
-                        if ((image[i].equ.Length > 1 && (image[i].equ[1] == '|' || image[i].equ[1] == '¦')) || (image[i].equ.Length > 2 && (image[i].equ[2] == '|' || image[i].equ[2] == '¦')) || (image[i].equ.Length > 3 && (image[i].equ[3] == '|' || image[i].equ[3] == '¦')) || image[i] == null) break;
+                        if (image[i] == null || (image[i].equ.Length > 1 && (image[i].equ[1] == '|' || image[i].equ[1] == '¦')) || (image[i].equ.Length > 2 && (image[i].equ[2] == '|' || image[i].equ[2] == '¦')) || (image[i].equ.Length > 3 && (image[i].equ[3] == '|' || image[i].equ[3] == '¦'))) break;
 
                         if (image[i].type == EquType.Operand)
                             finish[finishNum++] = new GraphType(new GraphDrob[] { new GraphDrob(image[i].equ == "x" ? startx.ToString() : image[i].equ, "1") });

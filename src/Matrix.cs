@@ -15,8 +15,9 @@ namespace BelreRex
         /// </summary>
         public Matrix(Matrix units) : this(units.unit) { }
         /// <summary>
-        /// Working state for MatDec. det accumulates the diagonal product and the cofactor sign.
-        /// detrev accumulates the factors introduced by row scaling and swaps.
+        /// Working state for MatDec, set to 1 at each call. det accumulates the diagonal product
+        /// and the cofactor sign. detrev accumulates the factors introduced by row scaling and
+        /// swaps.
         /// </summary>
         private Complex detrev = new Complex(1, 0);
         private Complex det = new Complex(1, 0);
@@ -597,9 +598,9 @@ namespace BelreRex
             else if (unit.GetLength(1) == 1)
             {
                 Complex c = new Complex(0, 0);
-                // Squares the entries themselves, not their moduli. For entries 3 and 4 the sum is
-                // 25 before it is passed to Sys with 0.5.
-                for (int i = 0; i < unit.GetLength(0); i++) c += unit[i, 0] * unit[i, 0];
+                // Sums the squared moduli, each entry times its conjugate. For entries 3 and 4i the
+                // sum is 25 before it is passed to Sys with 0.5.
+                for (int i = 0; i < unit.GetLength(0); i++) c += unit[i, 0] * new Complex(unit[i, 0].Re, -unit[i, 0].Im);
                 Matrix[] newMatrs = new Matrix[1];
                 Complex[,] newMatr = new Complex[1, 1]; newMatr[0, 0] = c;
                 newMatrs[0] = new Matrix(newMatr);
@@ -652,6 +653,8 @@ namespace BelreRex
             if (type == "det" || type == "alg" || type == "vminor" || type == "minor" || type == "obr")
                 if (unit.GetLength(0) != unit.GetLength(1)) throw new Exception(CanvasControl.Lang[65]);
             int nrow = unit.GetLength(0), ncol = unit.GetLength(1);
+            det = new Complex(1, 0);
+            detrev = new Complex(1, 0);
             // Inverse works on the augmented matrix [A | I], which is twice as wide.
             if (type == "obr") ncol = unit.GetLength(1) * 2;
 
@@ -712,6 +715,20 @@ namespace BelreRex
             // the text form with "0", so they depend on how Complex prints an exact zero.
             for (int i = 0; i < nrow; i++)
             {
+                // For rank, a column with no nonzero entry from row i down is swapped with a later
+                // one, which keeps the rank, so that row i gets a pivot while one is left.
+                for (int c = i + 1; type == "rank" && c < ncol; c++)
+                {
+                    bool zero = true;
+                    for (int r = i; r < nrow; r++) if (pair[r, i].ToString() != "0") zero = false;
+                    if (!zero) break;
+                    for (int r = 0; r < nrow; r++)
+                    {
+                        Complex t = pair[r, i];
+                        pair2[r, i] = pair[r, i] = pair[r, c];
+                        pair2[r, c] = pair[r, c] = t;
+                    }
+                }
                 for (int j = i + 1; j < nrow; j++)
                 {
                     // Rows already zero in column i need no step.

@@ -136,7 +136,6 @@ namespace BelreRex
                         double c2_im = c2_im_numerator / c2_im_denumerator;
 
                         double ln_c1_abs = Math.Log(Convert.ToDouble(c1.matrix[j].unit[0, 0].Abs().numerator.ToString()) / Convert.ToDouble(c1.matrix[j].unit[0, 0].Abs().denumerator.ToString()));
-                        double arg_added_value = 0.0;
                         double c1_arg = Convert.ToDouble(c1.matrix[j].unit[0, 0].Arg().numerator.ToString()) / Convert.ToDouble(c1.matrix[j].unit[0, 0].Arg().denumerator.ToString());
                         string c1_str = c1.matrix[j].ToString();
                         string c2_str = c2.matrix[i].ToString();
@@ -152,11 +151,6 @@ namespace BelreRex
                             N = K;
                         }
                         else N = 1;
-
-                        // For a base with negative real part and an imaginary part still negative
-                        // after rounding to 10 digits, every angle below is taken 2π lower, which
-                        // changes the value produced for each h.
-                        if ((c1_re < 0) && (Math.Round(c1_im, 10) < 0)) arg_added_value = -2 * pi;
 
 
                         // Value h of slot g is written at index g·N + h, so the slot is
@@ -190,8 +184,8 @@ namespace BelreRex
                             // This line gives the modulus of root h and the next line gives its
                             // angle. Example: z = -8, w = 1/3 gives N = 3, and h = 0, 1, 2 give
                             // three cube roots of modulus 2 spaced 2π/3 apart.
-                            double exp_value = Math.Exp(c2_re * ln_c1_abs - c2_im * (c1_arg + arg_added_value + 2 * pi * h));
-                            double sigma = c2_im * ln_c1_abs + c2_re * (c1_arg + arg_added_value) + c2_re * 2 * pi * h;
+                            double exp_value = Math.Exp(c2_re * ln_c1_abs - c2_im * (c1_arg + 2 * pi * h));
+                            double sigma = c2_im * ln_c1_abs + c2_re * c1_arg + c2_re * 2 * pi * h;
 
                             c[g].matrix[(g * N) + h] = new Matrix(new Complex[,] { { new Complex(exp_value * Math.Cos(sigma), exp_value * Math.Sin(sigma)) } });
                             // With the Single answer kind the slot is cut to the first value whose
@@ -273,10 +267,10 @@ namespace BelreRex
                     catch
                     {
                     }
-                // With no match, Single falls back to the first member. The other kinds throw
-                // Lang[70], which the outer catch also receives, so value is returned as it
-                // stands.
-                if (count == 0) if (answer == AnswerType.Single) value = new Sys(new Matrix[] { value.matrix[0] }); else throw new Exception(CanvasControl.Lang[70]);
+                // With no match, Single falls back to the first member that the slot holds. The
+                // other kinds throw Lang[70], which the outer catch also receives, so value is
+                // returned as it stands.
+                if (count == 0) if (answer == AnswerType.Single) value = new Sys(new Matrix[] { Array.Find(value.matrix, m => (object)m != null) }); else throw new Exception(CanvasControl.Lang[70]);
                 switch (answer)
                 {
                     case AnswerType.Real:
