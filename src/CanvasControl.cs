@@ -269,7 +269,6 @@ namespace BelreRex
 		    }
 		    if (type != "")
 		    {
-			    language = name;
 			    if (type == "EURO") Type = TypeEURO;
 			    else if (type == "WORLD") Type = TypeWORLD;
 		    }
@@ -489,9 +488,10 @@ namespace BelreRex
                 els[inc].Size = new Size(bmp.Width + 6, bmp.Height + 6);
                 Bitmap roundingframe = new Bitmap(bmp.Width + 6, bmp.Height + 6);
                 g = Graphics.FromImage(roundingframe);
-                g.FillRectangle(new SolidBrush(Color.White), 0, 0, roundingframe.Width, roundingframe.Height);
-                if (ingrid) g.DrawRectangle(new Pen(Color.Black), 1, 1, roundingframe.Width - 3, roundingframe.Height - 3);
+                g.FillRectangle(Brushes.White, 0, 0, roundingframe.Width, roundingframe.Height);
+                if (ingrid) g.DrawRectangle(Pens.Black, 1, 1, roundingframe.Width - 3, roundingframe.Height - 3);
                 g.DrawImage(bmp, 3, 3);
+                g.Dispose();
                 els[inc].Image = roundingframe;
                 els[inc].Size = roundingframe.Size;
             }
@@ -549,7 +549,10 @@ namespace BelreRex
                     }
                     if (picNum != d)
                     {
+                        // UnSel deletes a text block left empty, which shifts the later elements,
+                        // so the pressed element is looked up again.
                         UnSel(picNum);
+                        d = Array.IndexOf(els, sender);
                         if (d < els.Length) picNum = d;
                     }
                     // A press within 3 pixels of the edge lands on the frame drawn by PicDraw and
@@ -598,7 +601,7 @@ namespace BelreRex
                     {
                         timer1.Enabled = true;
                         if (Reason) 
-                        { hScrollBar1.Value -= 10; Reason = false; }
+                        { hScrollBar1.Value = Math.Max(0, hScrollBar1.Value - 10); Reason = false; }
                     }
                     else if ((els[picNum].Location.Y) + e.Y > Height - panel1.Location.Y - hScrollBar1.Height
                         && els[picNum].Location.Y + els[picNum].Height < panel1.Height)
@@ -612,7 +615,7 @@ namespace BelreRex
                     {
                         timer1.Enabled = true;
                         if (Reason) 
-                        { vScrollBar1.Value -= 10; Reason = false; }
+                        { vScrollBar1.Value = Math.Max(0, vScrollBar1.Value - 10); Reason = false; }
                     }
                     // With bw and bh at int.MaxValue, only the left and top edge (0) limit a
                     // single-element drag.
@@ -1285,6 +1288,7 @@ namespace BelreRex
                 tg.FillRectangle(br, 0, 0, 9, 9);
                 tg.DrawLine(p, 0, 4, 9, 4);
                 tg.DrawLine(p, 4, 0, 4, 9);
+                tg.Dispose(); p.Dispose(); br.Dispose();
                 tpb.Size = new Size(9, 9);
                 // The cursor marker is a 9x9 bitmap whose cross sits at offset 4. Subtracting 4
                 // before rounding puts the cross on the grid point nearest the click. A click at
@@ -1569,17 +1573,17 @@ namespace BelreRex
                                 BitmapSaver.SaveBitmapToFile(els[num[i]].Image, pathname);
                                 // Images are referenced relative to the HTML file through the
                                 // cutname folder, and the equation text serves as alt text.
-                                sw.WriteLine("<div style=\"position:absolute;left:" + els[num[i]].Location.X + ";top:" + els[num[i]].Location.Y + "\"><img src=\"" + cutname + "\\" + filename + "\" width=\"" + els[num[i]].Image.Width.ToString() + "\" height=\"" + els[num[i]].Image.Height.ToString() + "\" alt=\"" + els[num[i]].equation + "\"></div>");
+                                sw.WriteLine("<div style=\"position:absolute;left:" + els[num[i]].Location.X + ";top:" + els[num[i]].Location.Y + "\"><img src=\"" + cutname + "\\" + filename + "\" width=\"" + els[num[i]].Image.Width.ToString() + "\" height=\"" + els[num[i]].Image.Height.ToString() + "\" alt=\"" + System.Net.WebUtility.HtmlEncode(els[num[i]].equation) + "\"></div>");
                             }
                             else if (els[num[i]].et == ElType.Txt)
-                                sw.WriteLine("<div style=\"position:absolute;left:" + els[num[i]].Location.X + ";top:" + els[num[i]].Location.Y + ";width:" + els[num[i]].Width + "\"><font face=\"Courier New,Courier,mono\" style=\"font-size:" + els[num[i]].txt.FontHeight + "pt;background-color:" + FromDec(els[num[i]].txt.clr[2].ToArgb()) + ";font-family:\"Courier New\",Courier,mono;\" color=\"" + FromDec(els[num[i]].txt.clr[0].ToArgb()) + "\">" + els[num[i]].equation.Replace("\r", " <BR>") + "</font></div>");
+                                sw.WriteLine("<div style=\"position:absolute;left:" + els[num[i]].Location.X + ";top:" + els[num[i]].Location.Y + ";width:" + els[num[i]].Width + "\"><font face=\"Courier New,Courier,mono\" style=\"font-size:" + els[num[i]].txt.FontHeight + "pt;background-color:" + FromDec(els[num[i]].txt.clr[2].ToArgb()) + ";font-family:\"Courier New\",Courier,mono;\" color=\"" + FromDec(els[num[i]].txt.clr[0].ToArgb()) + "\">" + System.Net.WebUtility.HtmlEncode(els[num[i]].equation).Replace("\r", " <BR>") + "</font></div>");
                         sw.WriteLine("</body></html>");
                         sw.Flush();
                         fs.Close();
                     }
                 }
             }
-            catch { MessageBox.Show(Lang[78]); }
+            catch { if (fs != null) fs.Close(); MessageBox.Show(Lang[78]); }
             Cursor.Current = Cursors.Default;
         }
     }

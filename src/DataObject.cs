@@ -108,8 +108,8 @@ namespace BelreRex
 		}
 		public void SetData(string format, object data)
 		{
-			// Add throws if the format is already stored, so each format can be set only once.
-			m_data.Add(format,data);
+			// Setting a format that is already stored replaces its data.
+			m_data[format] = data;
 		}
 		// The other members keep their data in the same table: a type stands for its full name,
 		// and autoConvert is not used.

@@ -511,6 +511,9 @@ namespace BelreRex
 			if(insert == "_talvimex_")
 				insert= "";
 			// -------------Инициализация
+			// The font, pens and brushes of the previous call are released before new ones are made.
+			this.font.Dispose();
+			if(this.pen != null) { foreach(Pen p in this.pen) p.Dispose(); foreach(Brush b in this.brush) b.Dispose(); }
 			this.font = new System.Drawing.Font("Courier New", FontHeight, System.Drawing.FontStyle.Regular);
 			this.pen= new System.Drawing.Pen[2] { new Pen(clr[0]), new Pen(clr[1]) };
 			this.brush= new System.Drawing.Brush[4] {
@@ -582,10 +585,14 @@ namespace BelreRex
 			int a = 0; int b = 1; int c = 0;
 			// A selected token swaps to the highlight pen, background and text brushes.
 			if(i>=sel[0] && i<=sel[1]) { a = 1; b = 2; c = 3; }
-			// The 1x1 bitmap only serves to measure the text.
-			g= System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(1,1));
+			// The 1x1 bitmap only serves to measure the text. Each Graphics is released when the
+			// next one takes its place.
+			System.Drawing.Bitmap one = new System.Drawing.Bitmap(1,1);
+			if(g != null) g.Dispose();
+			g= System.Drawing.Graphics.FromImage(one);
 			this.page = new System.Drawing.Bitmap((int)g.MeasureString(value, font).Width,
 				(int)g.MeasureString(value, font).Height);
+			g.Dispose(); one.Dispose();
 			g = System.Drawing.Graphics.FromImage(page);
 			g.FillRectangle(this.brush[b], 0, 0, this.page.Width, this.page.Height);
 			if(value== "#") g.FillRectangle(this.brush[c], page.Width/3+1, page.Height*2/9+2, page.Width/3, page.Height/2-1);
@@ -627,6 +634,7 @@ namespace BelreRex
 					&& value.rev==9) finishNum-= 4;
 			
 			this.page = new System.Drawing.Bitmap(pageWidth, pageHeight);
+			g.Dispose();
 			g = System.Drawing.Graphics.FromImage(page);
 			g.FillRectangle(this.brush[b], 0, 0,
 				this.page.Width, this.page.Height);
@@ -797,21 +805,21 @@ namespace BelreRex
 					pen[a], pen[a], pen[a], pen[a], pen[a]
 				};
 				else pens= new System.Drawing.Pen[10] {
-					new System.Drawing.Pen(System.Drawing.Color.Red),
-					new System.Drawing.Pen(System.Drawing.Color.Blue),
-					new System.Drawing.Pen(System.Drawing.Color.Brown),
-					new System.Drawing.Pen(System.Drawing.Color.YellowGreen),
-					new System.Drawing.Pen(System.Drawing.Color.Pink),
-					new System.Drawing.Pen(System.Drawing.Color.DarkGoldenrod),
-					new System.Drawing.Pen(System.Drawing.Color.Firebrick),
-					new System.Drawing.Pen(System.Drawing.Color.Indigo),
-					new System.Drawing.Pen(System.Drawing.Color.Khaki),
-					new System.Drawing.Pen(System.Drawing.Color.Violet)
+					System.Drawing.Pens.Red,
+					System.Drawing.Pens.Blue,
+					System.Drawing.Pens.Brown,
+					System.Drawing.Pens.YellowGreen,
+					System.Drawing.Pens.Pink,
+					System.Drawing.Pens.DarkGoldenrod,
+					System.Drawing.Pens.Firebrick,
+					System.Drawing.Pens.Indigo,
+					System.Drawing.Pens.Khaki,
+					System.Drawing.Pens.Violet
 				};
 				// Рисует решетку для создания отрезков
-				g.DrawLine((a==0)? new System.Drawing.Pen(System.Drawing.Color.Gray) : pen[a],
+				g.DrawLine((a==0)? System.Drawing.Pens.Gray : pen[a],
 					1, x/2+1, y+3, x/2+1);
-				g.DrawLine((a==0)? new System.Drawing.Pen(System.Drawing.Color.Gray) : pen[a],
+				g.DrawLine((a==0)? System.Drawing.Pens.Gray : pen[a],
 					y/2+2, 1, y/2+2, x);
 				// Заполняет значения для отрезков
 				string[] split= finish[finishNum+2].equ.Split(new char[2] { '|', '_' });

@@ -195,6 +195,32 @@ namespace BelreRex.Tests
             Assert.Equal(27, c.els[0].Left);
             Assert.Equal(9, c.els[0].Top);
             Assert.Equal(27, c.els[1].Left);
+            // dragged to the left edge, the sheet scrolls back no further than its start
+            c = Sheet();
+            c.Insert("RIGHT");
+            Type(c, "1+2");
+            c.Insert("\r");
+            c.hScrollBar1.Value = 5;
+            typeof(CanvasControl).GetField("Reason", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, true);
+            Mouse(c.els[0], "OnMouseDown", 2, 5);
+            Mouse(c.els[0], "OnMouseMove", 0, 5);
+            Mouse(c.els[0], "OnMouseUp", 0, 5);
+            Assert.Equal(0, c.hScrollBar1.Value);
+            // a click on a later element while an emptied text block is edited lands on that element
+            c = Sheet();
+            c.Insert("INSERTTEXT");
+            Type(c, "x");
+            panel = c.els[0].Parent;
+            Mouse(panel, "OnMouseDown", 100, 100);
+            Type(c, "1");
+            Mouse(panel, "OnMouseDown", 200, 200);
+            Type(c, "2");
+            Mouse(c.els[0], "OnMouseDown", 8, 8);
+            c.Insert("BACK");
+            Mouse(c.els[2], "OnMouseDown", c.els[2].Width / 2, c.els[2].Height / 2);
+            Type(c, "9");
+            Assert.Equal("1", c.els[0].equation);
+            Assert.Equal("29", c.els[1].equation);
         }
 
         [Fact]
@@ -274,6 +300,8 @@ namespace BelreRex.Tests
             Assert.Throws<Exception>(() => DataFormats.GetFormat("NoSuch"));
             DataObject o = new DataObject(DataFormats.Text, "abc");
             Assert.Equal("abc", o.GetData(DataFormats.Text));
+            o.SetData(DataFormats.Text, "def");
+            Assert.Equal("def", o.GetData(DataFormats.Text));
         }
 
         [Fact]
