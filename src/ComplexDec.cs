@@ -99,7 +99,7 @@ namespace BelreRex
 					if (image[i].equ == "@")	image[i].equ = "0";
 					if (image[i].equ == "e")	image[i].equ = Math.E.ToString();
 					else if (image[i].equ == "pi")	image[i].equ = Math.PI.ToString();
-					if (IsNumber.WII(image[i].equ) == false) {
+					if (IsNumber.Check(image[i].equ) == false) {
 						// "#" and "$" get their own messages, but only after failing the number
 						// check.
 						if (image[i].equ == "#")	throw new System.Exception(CanvasControl.Lang[0]);

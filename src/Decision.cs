@@ -577,7 +577,7 @@ namespace BelreRex
                         image[i].equ = Math.E.ToString();
                     else if (image[i].equ == "pi")
                         image[i].equ = Math.PI.ToString();
-                    if (!IsNumber.WII(image[i].equ))
+                    if (!IsNumber.Check(image[i].equ))
                     {
                         // "#" marks an argument left empty.
                         if (image[i].equ == "#")

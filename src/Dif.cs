@@ -186,7 +186,7 @@ namespace BelreRex
 			{
 				throw new Exception(CanvasControl.Lang[0]);
 			}
-			if (IsNumber.WII(prm) || image[image.Length - 2].type != EquType.Operand)
+			if (IsNumber.Check(prm) || image[image.Length - 2].type != EquType.Operand)
 			{
 				throw new Exception(CanvasControl.Lang[84]);
 			}

@@ -71,7 +71,7 @@ namespace BelreRex
             // A single numeric exponent n takes the power rule u'·n·u^(n-1). Any other exponent
             // uses f^g·(g'·ln f + g·f'/f), where ln is the function Ln builds. The exponent's arr
             // must be non-empty.
-            if (c2.equ.arr.Length == 1 && IsNumber.WII(c2.equ.arr[0].equ))
+            if (c2.equ.arr.Length == 1 && IsNumber.Check(c2.equ.arr[0].equ))
                 return new Finish(c1.equ ^ c2.equ, (c1.dif * c2.equ) * ((c1.equ ^ (c2.equ - (OPZAlg)1))), c1.param);
             else
                 return new Finish(c1.equ ^ c2.equ, (c1.equ ^ c2.equ) * (((c2.dif * c1.equ.Function(CanvasControl.Type[3]))) + ((c1.dif * c2.equ) / c1.equ)), c1.param);

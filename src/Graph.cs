@@ -166,7 +166,7 @@ namespace BelreRex
                         if (image[i].equ == "@") image[i].equ = "0";
                         if (image[i].equ == "e") image[i].equ = Math.E.ToString();
                         else if (image[i].equ == "pi") image[i].equ = Math.PI.ToString();
-                        if (IsNumber.WII(image[i].equ) == false && image[i].equ != "x")
+                        if (IsNumber.Check(image[i].equ) == false && image[i].equ != "x")
                         {
                             if (image[i].equ == "#")
                                 throw new Exception(CanvasControl.Lang[0]);

@@ -5,7 +5,7 @@ namespace BelreRex
 	public class IsNumber
 	{
 	    public IsNumber()	{	}
-	    public static bool WII(String value)
+	    public static bool Check(String value)
 	    {
 	        // An empty string passes; Char.IsNumber also accepts non-ASCII digits.
 	        for (int i = 0; i < value.Length; i++)

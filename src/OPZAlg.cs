@@ -276,7 +276,7 @@ namespace BelreRex
                                 length -= 2;
                                 continue;
                             }
-                            else if (IsNumber.WII(value[local - 1].equ) && IsNumber.WII(value[local - 2].equ))
+                            else if (IsNumber.Check(value[local - 1].equ) && IsNumber.Check(value[local - 2].equ))
                             {
                                 ComplexDec dec = new ComplexDec();
                                 EquImage[] temp = dec.EquDecision(new EquImage[3] { value[local - 2], value[local - 1], value[local] });
@@ -344,7 +344,7 @@ namespace BelreRex
                         else if (end - start == 1 && value[local - end].equ == "0")
                             //0-a
                             value[local - end].equ = "@";
-                        else if (start == 1 && end - start == 1 && IsNumber.WII(value[local - 1].equ) && IsNumber.WII(value[local - 2].equ))
+                        else if (start == 1 && end - start == 1 && IsNumber.Check(value[local - 1].equ) && IsNumber.Check(value[local - 2].equ))
                         {
                             ComplexDec dec = new ComplexDec();
                             EquImage[] temp = dec.EquDecision(new EquImage[3] { value[local - 2], value[local - 1], value[local] });
@@ -440,7 +440,7 @@ namespace BelreRex
                                 continue;
                             }
                         }
-                        if (start == 1 && end - start == 1 && IsNumber.WII(value[local - 1].equ) && IsNumber.WII(value[local - 2].equ))
+                        if (start == 1 && end - start == 1 && IsNumber.Check(value[local - 1].equ) && IsNumber.Check(value[local - 2].equ))
                         {
                             ComplexDec dec = new ComplexDec();
                             EquImage[] temp = dec.EquDecision(new EquImage[3] { value[local - 2], value[local - 1], value[local] });
@@ -485,7 +485,7 @@ namespace BelreRex
                             value[i] = new EquImage("0", EquType.Operand, 0);
                             length -= minus;
                         }
-                        else if (start == 1 && end - start == 1 && IsNumber.WII(value[local - 1].equ) && IsNumber.WII(value[local - 2].equ))
+                        else if (start == 1 && end - start == 1 && IsNumber.Check(value[local - 1].equ) && IsNumber.Check(value[local - 2].equ))
                         {
                             ComplexDec dec = new ComplexDec();
                             EquImage[] temp = dec.EquDecision(new EquImage[3] { value[local - 2], value[local - 1], value[local] });
@@ -623,7 +623,7 @@ namespace BelreRex
                         for (i = 0; i < loc.fin1.Length; ++i)
                         {
                             for (j = 0; j < loc.fin1.Length; ++j)
-                                if (j != i && loc.fin1[i].ea.Length == 1 && loc.fin1[j].ea.Length == 1 && IsNumber.WII(loc.fin1[i].ea[0].equ) && IsNumber.WII(loc.fin1[j].ea[0].equ))
+                                if (j != i && loc.fin1[i].ea.Length == 1 && loc.fin1[j].ea.Length == 1 && IsNumber.Check(loc.fin1[i].ea[0].equ) && IsNumber.Check(loc.fin1[j].ea[0].equ))
                                 {
                                     ComplexDec dec = new ComplexDec();
                                     EquImage[] temp = dec.EquDecision(new EquImage[3] { loc.fin1[i].ea[0], loc.fin1[j].ea[0], new EquImage("*", EquType.Operator, 2) });
@@ -722,7 +722,7 @@ namespace BelreRex
                         // empty second part, so that denominator factor goes away.
                         for (i = 0; i < loc.fin1.Length; ++i)
                             for (j = 0; j < loc.fin2.Length; ++j)
-                                if (loc.fin1[i].ea.Length == 1 && loc.fin2[j].ea.Length == 1 && IsNumber.WII(loc.fin1[i].ea[0].equ) && IsNumber.WII(loc.fin2[j].ea[0].equ) && loc.fin2[j].ea[0].equ != "1")
+                                if (loc.fin1[i].ea.Length == 1 && loc.fin2[j].ea.Length == 1 && IsNumber.Check(loc.fin1[i].ea[0].equ) && IsNumber.Check(loc.fin2[j].ea[0].equ) && loc.fin2[j].ea[0].equ != "1")
                                 {
                                     ComplexDec dec = new ComplexDec();
                                     EquImage[] temp = dec.EquDecision(new EquImage[3] { loc.fin1[i].ea[0], loc.fin2[j].ea[0], new EquImage("/", EquType.Operator, 2) });
