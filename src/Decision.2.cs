@@ -50,7 +50,7 @@ namespace BelreRex
         /// Marks the operand tokens that must not be substituted: inside each Type[0] call, those
         /// equal to its last argument token value[i - 1].
         /// </summary>
-        private bool[] Truether(EquImage[] value)
+        private bool[] DiffVariables(EquImage[] value)
         {
             bool[] bl = new bool[value.Length];
             bl.Initialize();
@@ -119,7 +119,7 @@ namespace BelreRex
                         //количество элементов переменных
                         int g = 0;
                         // Splits the call's operands into sbrs in argument order, counting as in
-                        // Truether. g ends as the total token count of all arguments.
+                        // DiffVariables. g ends as the total token count of all arguments.
                         for (int j = i - 1; j >= 0; j--)
                         {
                             count += value[j].rev - 1;
@@ -158,7 +158,7 @@ namespace BelreRex
 
                         // Occurrences of a formal parameter that serve as a Type[0] variable are
                         // left as they are.
-                        bool[] bl = Truether(paramcopy[a].ans);
+                        bool[] bl = DiffVariables(paramcopy[a].ans);
 
                         //замена переменных в выбранной функции
                         //проходимся по вообще всей функции
@@ -185,7 +185,7 @@ namespace BelreRex
                                     // parameter names again, not even by the later parameters.
                                     // bl is rebuilt because the indices have shifted.
                                     j += sbrs[k].arr.Length - 1;
-                                    bl = Truether(paramcopy[a].ans);
+                                    bl = DiffVariables(paramcopy[a].ans);
                                     break;
                                 }
 
@@ -216,7 +216,7 @@ namespace BelreRex
         /// </summary>
         private EquImage[] ParamInserter(EquImage[] value, int paramCount)
         {
-            bool[] bl = Truether(value);
+            bool[] bl = DiffVariables(value);
 
             for (int i = value.Length - 1; i >= 0; i--)
                 for (int a = paramCount - 1; a >= 0; a--)
@@ -240,7 +240,7 @@ namespace BelreRex
                         // inserted body.
                         i += pars[a].ans.Length - 1;
                         value = tmp;
-                        bl = Truether(value);
+                        bl = DiffVariables(value);
                         break;
                     }
             return value;
@@ -259,7 +259,7 @@ namespace BelreRex
         /// <summary>
         /// Sets static number settings that apply process-wide until the next call. It then expands
         /// definitions, runs SimpleDecision and expands again. The second expansion reaches
-        /// variables that Truether protected while their Type[0] call still existed.
+        /// variables that DiffVariables protected while their Type[0] call still existed.
         /// </summary>
         protected EquImage[] Common(EquImage[] image, ParamWizard param, FractionType fraction, int num, int length, AnswerType answer, SysSettings sysset, CornerType corner)
         {
