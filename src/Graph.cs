@@ -23,7 +23,7 @@ namespace BelreRex
         /// Applies one operator or function token to the top of finish. The result goes into the
         /// lowest slot it consumes, and the caller then lowers finishNum by rev - 1.
         /// </summary>
-        private void Sort3(EquImage value)
+        private void DecisionPostfix(EquImage value)
         {
             if (value.type == EquType.Operator)
             {
@@ -145,7 +145,6 @@ namespace BelreRex
             string r = "";
             finishNum = 0;
             i = 0;
-            i = 0;
             for (; i < image.Length - 1; i++)
             {
                 try
@@ -178,12 +177,13 @@ namespace BelreRex
                     {
                         try
                         {
-                            Sort3(image[i]);
+                            DecisionPostfix(image[i]);
                         }
                         catch (Exception e)
                         {
-                            // Only tab-marked messages escape. Other failures inside Sort3 are
-                            // ignored, and finishNum is adjusted for that token all the same.
+                            // Only tab-marked messages escape. Other failures inside
+                            // DecisionPostfix are ignored, and finishNum is adjusted for that
+                            // token all the same.
                             if (e.Message.StartsWith("\t"))
                                 throw new Exception(e.Message.TrimStart('\t'));
                         }
@@ -200,7 +200,7 @@ namespace BelreRex
             int width = System.Convert.ToInt16(finish[finishNum - 3].ToString());
             // The settings sit at fixed depths below the top: x1, x2, y1, y2 at -8 to -5, this
             // count at -4 and width at -3. ToInt16 throws above 32767.
-            int hihgt = System.Convert.ToInt16(finish[finishNum - 4].ToString());
+            int height = System.Convert.ToInt16(finish[finishNum - 4].ToString());
             //область
             double x1 = System.Convert.ToDouble(finish[finishNum - 8].ToString());
             double x2 = System.Convert.ToDouble(finish[finishNum - 7].ToString());
@@ -209,19 +209,18 @@ namespace BelreRex
             //значения
             double startx = x1;
             // keysx is the x step between rows and keysy the y value per pixel. x1 = -10, x2 = 10
-            // and hihgt = 400 give keysx = 0.05.
-            double keysx = (x2 - x1) / (float)hihgt;
-            double keysy = (y2 - y1) / (float)width;
+            // and height = 400 give keysx = 0.05.
+            double keysx = (x2 - x1) / height;
+            double keysy = (y2 - y1) / width;
 
             string[] ans = new string[1];
             ans[0] = "0";
-            // step runs from 0 to hihgt inclusive, so hihgt + 1 rows are produced, the last at x2.
-            for (int step = 0; step <= hihgt; step++)
+            // step runs from 0 to height inclusive, so height + 1 rows are produced, the last at x2.
+            for (int step = 0; step <= height; step++)
             {
                 try
                 {
                     finishNum = 0;
-                    i = 0;
                     i = 0;
                     for (; i < image.Length - 1; i++)
                     {
@@ -231,7 +230,7 @@ namespace BelreRex
                             finish[finishNum++] = new GraphType(new GraphDrob[] { new GraphDrob(image[i].equ == "x" ? startx.ToString() : image[i].equ, "1") });
                         else
                         {
-                            Sort3(image[i]);
+                            DecisionPostfix(image[i]);
                             finishNum -= image[i].rev - 1;
                         }
 
