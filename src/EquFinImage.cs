@@ -1,7 +1,7 @@
 namespace BelreRex
 {
     /// <summary>
-    /// Holds a fraction's two sides as lists of parts, one EquArr per part. TOEI flattens them so
+    /// Holds a fraction's two sides as lists of parts, one EquArr per part. ToEI flattens them so
     /// that each side's operands come before the operators joining them.
     /// </summary>
     public class EquFinImage
@@ -15,7 +15,7 @@ namespace BelreRex
             this.fin2 = fin2;
         }
         /// <summary>
-        /// An EquArr with no tokens gives a null side rather than an empty one. FullLength and TOEI
+        /// An EquArr with no tokens gives a null side rather than an empty one. FullLength and ToEI
         /// then skip that side and emit no opout.
         /// </summary>
         public EquFinImage(EquArr fin1, EquArr fin2)
@@ -34,7 +34,7 @@ namespace BelreRex
         /// Layout: every token of every fin1 part, then one opin per gap between fin1 parts, then
         /// the same for fin2, then a single opout only when both sides hold parts.
         /// </summary>
-        public EquImage[] TOEI(EquImage opin, EquImage opout)
+        public EquImage[] ToEI(EquImage opin, EquImage opout)
         {
             if (this != null)
             {

@@ -646,7 +646,7 @@ namespace BelreRex
                             continue;
                         }
                         // An empty result means every factor cancelled, which stands for 1.
-                        EquImage[] loc_eq = loc.FullLength() > 0 ? loc.TOEI(new EquImage("*", EquType.Operator, 2), new EquImage("/", EquType.Operator, 2)) : new EquImage[1] { new EquImage("1", EquType.Operand, 0) };
+                        EquImage[] loc_eq = loc.FullLength() > 0 ? loc.ToEI(new EquImage("*", EquType.Operator, 2), new EquImage("/", EquType.Operator, 2)) : new EquImage[1] { new EquImage("1", EquType.Operand, 0) };
                         // Replaces the length tokens ending at local (indices local-length+1 to
                         // local) with the rebuilt fraction. This lines up only when FullLength
                         // counts the subtree's tokens including the operator.
@@ -738,7 +738,7 @@ namespace BelreRex
                         {
                             continue;
                         }
-                        EquImage[] loc_eq = loc.FullLength() > 0 ? loc.TOEI(new EquImage("*", EquType.Operator, 2), new EquImage("/", EquType.Operator, 2)) : new EquImage[1] { new EquImage("1", EquType.Operand, 0) };
+                        EquImage[] loc_eq = loc.FullLength() > 0 ? loc.ToEI(new EquImage("*", EquType.Operator, 2), new EquImage("/", EquType.Operator, 2)) : new EquImage[1] { new EquImage("1", EquType.Operand, 0) };
                         result = new EquImage[value.Length - length + loc_eq.Length];
                         j = 0;
                         for (i = 0; i < local - length + 1; ++i)
