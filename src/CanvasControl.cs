@@ -286,7 +286,7 @@ namespace BelreRex
         protected int yPos;
 	    protected bool inPic;
 	    protected bool IsPickedUp;
-	    protected bool Reason;
+	    protected bool CanScroll;
         protected bool mousedown = false;
 
         protected Graphics g;
@@ -351,12 +351,12 @@ namespace BelreRex
         }
 
         /// <summary>
-        /// Each tick allows one auto-scroll step, and picBox_MouseMove clears Reason after
+        /// Each tick allows one auto-scroll step, and picBox_MouseMove clears CanScroll after
         /// stepping. This limits edge scrolling to 10 pixels per tick.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            Reason = true;
+            CanScroll = true;
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace BelreRex
                 panel1.Controls.Remove(err);
                 int d = 0;
                 for (; d < els.Length; d++)
-                    if ((Elements)sender == els[d]) break;
+                    if (sender == els[d]) break;
                 if (els[d] != null && els[d].select)
                 {
                     IsPickedUp = true;
@@ -593,29 +593,29 @@ namespace BelreRex
                         && els[picNum].Location.X + els[picNum].Width < panel1.Width)
                     {
                         timer1.Enabled = true;
-                        if (Reason) 
-                        { hScrollBar1.Value += 10; Reason = false; }
+                        if (CanScroll) 
+                        { hScrollBar1.Value += 10; CanScroll = false; }
                     }
                     else if (panel1.Location.X + els[picNum].Location.X < 5
                         && els[picNum].Location.X > 0 && hScrollBar1.Value > 0)
                     {
                         timer1.Enabled = true;
-                        if (Reason) 
-                        { hScrollBar1.Value = Math.Max(0, hScrollBar1.Value - 10); Reason = false; }
+                        if (CanScroll) 
+                        { hScrollBar1.Value = Math.Max(0, hScrollBar1.Value - 10); CanScroll = false; }
                     }
                     else if ((els[picNum].Location.Y) + e.Y > Height - panel1.Location.Y - hScrollBar1.Height
                         && els[picNum].Location.Y + els[picNum].Height < panel1.Height)
                     {
                         timer1.Enabled = true;
-                        if (Reason) 
-                        { vScrollBar1.Value += 10; Reason = false; }
+                        if (CanScroll) 
+                        { vScrollBar1.Value += 10; CanScroll = false; }
                     }
                     else if (panel1.Location.Y + els[picNum].Location.Y < 5
                         && els[picNum].Location.Y > 0 && vScrollBar1.Value > 0)
                     {
                         timer1.Enabled = true;
-                        if (Reason) 
-                        { vScrollBar1.Value = Math.Max(0, vScrollBar1.Value - 10); Reason = false; }
+                        if (CanScroll) 
+                        { vScrollBar1.Value = Math.Max(0, vScrollBar1.Value - 10); CanScroll = false; }
                     }
                     // With bw and bh at int.MaxValue, only the left and top edge (0) limit a
                     // single-element drag.
@@ -1218,7 +1218,7 @@ namespace BelreRex
         /// <summary>
         /// Marks element i selected and draws a gray frame over its current image.
         /// </summary>
-        private void Deselect(int i)
+        private void SelectElement(int i)
         {
             Bitmap pc = new Bitmap(els[i].Width, els[i].Height);
             g = Graphics.FromImage(pc);
@@ -1257,7 +1257,7 @@ namespace BelreRex
                         && els[i].Location.X < pt2.X
                         && els[i].Location.Y < pt2.Y)
                     {
-                        if (!els[i].select) Deselect(i);
+                        if (!els[i].select) SelectElement(i);
                         continue;
                     }
                     if (els[i].select)

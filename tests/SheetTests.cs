@@ -201,7 +201,7 @@ namespace BelreRex.Tests
             Type(c, "1+2");
             c.Insert("\r");
             c.hScrollBar1.Value = 5;
-            typeof(CanvasControl).GetField("Reason", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, true);
+            typeof(CanvasControl).GetField("CanScroll", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, true);
             Mouse(c.els[0], "OnMouseDown", 2, 5);
             Mouse(c.els[0], "OnMouseMove", 0, 5);
             Mouse(c.els[0], "OnMouseUp", 0, 5);
