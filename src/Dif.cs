@@ -190,7 +190,6 @@ namespace BelreRex
 			{
 				throw new Exception(CanvasControl.Lang[84]);
 			}
-			i = 0;
 			while (i < image.Length - 2)
 			{
 				if (image[i].type == EquType.Operand)
