@@ -1396,7 +1396,7 @@ namespace BelreRex
 		    }
 		    else t = new Point(0,0);
 		    string report = "";
-		    string num = "\x16";
+		    string delim = "\x16";
 		    for (int i = 0; i < els.Length; i++)
 		    {
 			    if (!outside && !els[i].select) continue;
@@ -1407,7 +1407,7 @@ namespace BelreRex
 			    // A text block keeps its own size and colours in txt.
 			    int fh = els[i].et == ElType.Txt ? els[i].txt.FontHeight : els[i].vis.FontHeight;
 			    Color[] c = els[i].et == ElType.Txt ? els[i].txt.clr : els[i].vis.clr;
-			    report += "\x03" + type + num + els[i].equation + num + Convert.ToString(els[i].Location.X - t.X) + num + Convert.ToString(els[i].Location.Y - t.Y) + num + fh.ToString() + num + c[0].ToArgb() + num + c[1].ToArgb() + num + c[2].ToArgb() + num + c[3].ToArgb();
+			    report += "\x03" + type + delim + els[i].equation + delim + Convert.ToString(els[i].Location.X - t.X) + delim + Convert.ToString(els[i].Location.Y - t.Y) + delim + fh.ToString() + delim + c[0].ToArgb() + delim + c[1].ToArgb() + delim + c[2].ToArgb() + delim + c[3].ToArgb();
 		    }
 		    return report;
 	    }
@@ -1431,10 +1431,10 @@ namespace BelreRex
             // format. Pasted layouts always use the \x03/\x16 format.
             if ((outside && Convert.ToInt16(report.Substring(2, 2)) >= 35) || !outside)
             {
-                string[] num = report.Split('\u0003');
-                for (int i = 0; i < num.Length; i++)
+                string[] records = report.Split('\u0003');
+                for (int i = 0; i < records.Length; i++)
                 {
-                    string[] str = num[i].Split('\u0016');
+                    string[] str = records[i].Split('\u0016');
                     if (str.Length == 9) 
                         if (str[0] == "equ") 
                         {
