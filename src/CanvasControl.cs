@@ -846,7 +846,6 @@ namespace BelreRex
                 case 1: cornert2 = CornerType.Deg; break;
             }
 		    string end = "";
-		    string endend = value;
 		    // '=' and 'dot' evaluate numerically with the chosen fraction mode. The em dash and
 		    // 'dota' evaluate symbolically, always with FractionType.Auto. Any other value leaves
 		    // end empty.
@@ -904,7 +903,7 @@ namespace BelreRex
 		    else if (value == "dot" || value == "dota")
 			     if (end != els[inc].vis.strng) ev = els[inc].vis.Init(end);
 			     else { els[inc].equation = els[inc].vis.strng; els[inc].BringToFront(); Cursor.Current = Cursors.Default; return true; }
-		    else value = endend + (end.StartsWith("-") ? "@" + end : end) + "";
+		    else value = value + (end.StartsWith("-") ? "@" + end : end);
 		    if (value != "dot" & value != "dota")
 			    if (els[inc].equation + value != els[inc].vis.strng) ev = els[inc].vis.Action(els[inc].equation, value);
 			    else { els[inc].equation = els[inc].vis.strng; els[inc].BringToFront(); Cursor.Current = Cursors.Default; return true; }
