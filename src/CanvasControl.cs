@@ -1512,15 +1512,15 @@ namespace BelreRex
 	    /// <summary>
 	    /// Maps an ARGB value to one of seven colour names. Anything else becomes Black.
 	    /// </summary>
-	    private string FromDec(int answer)
+	    private string FromDec(int argb)
         {
-            if (answer == Color.Black.ToArgb()) return "Black";
-            else if (answer == Color.White.ToArgb()) return "White";
-            else if (answer == Color.Red.ToArgb()) return "Red";
-            else if (answer == Color.Green.ToArgb()) return "Green";
-            else if (answer == Color.Blue.ToArgb()) return "Blue";
-            else if (answer == Color.Yellow.ToArgb()) return "Yellow";
-            else if (answer == Color.Gray.ToArgb()) return "Gray";
+            if (argb == Color.Black.ToArgb()) return "Black";
+            else if (argb == Color.White.ToArgb()) return "White";
+            else if (argb == Color.Red.ToArgb()) return "Red";
+            else if (argb == Color.Green.ToArgb()) return "Green";
+            else if (argb == Color.Blue.ToArgb()) return "Blue";
+            else if (argb == Color.Yellow.ToArgb()) return "Yellow";
+            else if (argb == Color.Gray.ToArgb()) return "Gray";
             else return "Black";
         }
 
