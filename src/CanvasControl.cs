@@ -553,7 +553,7 @@ namespace BelreRex
                         // so the pressed element is looked up again.
                         UnSel(picNum);
                         d = Array.IndexOf(els, sender);
-                        if (d < els.Length) picNum = d;
+                        if (d >= 0) picNum = d;
                     }
                     // A press within 3 pixels of the edge lands on the frame drawn by PicDraw and
                     // picks the element up for moving. Anywhere else, the press goes to the
